@@ -73,3 +73,11 @@ public class NewtFxMessage : INetMessage
         if (ni) new NewtFxMessage(ni.netId, mode).Send(R2API.Networking.NetworkDestination.Clients);
     }
 }
+
+/// <summary>
+/// Named modes for NewtFxMessage.Send.
+/// </summary>
+internal static class FxKind
+{
+    internal const byte Speak = 1;
+}

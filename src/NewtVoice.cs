@@ -1953,11 +1953,11 @@ namespace NewtsBargain
         }
 
         /// <summary>
-        /// Picks a line now and sends it after the delay. It goes to one player when target is set,
-        /// or to everyone otherwise. keep is used only on the targeted path. A null or empty array
+        /// Picks a line now and sends it after the delay. It goes to one player when user is set,
+        /// or to everyone otherwise. repeat is used only on the targeted path. A null or empty array
         /// is ignored.
         /// </summary>
-        internal static void Say(Line[] lines, float delay = 1.2f, NetworkUser target = null, bool keep = false) {
+        internal static void Say(Line[] lines, float delay = 1.2f, NetworkUser user = null, bool repeat = false) {
             try {
                 // With NewtSpeaks off, everything is silenced, essential or not. The Length check
                 // also guards Pick, which cannot index an empty array.
@@ -1967,17 +1967,17 @@ namespace NewtsBargain
                 if (!NetworkServer.active || !NewtEvents.IsBazaar()) return;
                 // With chatter off, a broadcast is dropped unless Essential lists the array. A
                 // targeted line always passes.
-                if (!Plugin.Chatter.Value && target == null && !Essential(lines)) return;
+                if (!Plugin.Chatter.Value && user == null && !Essential(lines)) return;
                 // The line is chosen before the wait, so lastPicked moves on now even if the
                 // delayed send is later dropped.
                 Line picked = lines[Pick(lines)];
                 // A zero or negative delay sends at once, inside this try.
-                if (delay <= 0f) { Send(picked, target, keep); return; }
+                if (delay <= 0f) { Send(picked, user, repeat); return; }
                 // The server or stage can change during the wait, so both checks run again before
                 // sending. Translation is worked out in Send, so it reflects the party at send
                 // time, not at pick time.
                 Plugin.Delay(delay, () => {
-                    if (NetworkServer.active && NewtEvents.IsBazaar()) Send(picked, target, keep);
+                    if (NetworkServer.active && NewtEvents.IsBazaar()) Send(picked, user, repeat);
                 });
             } catch (Exception ex) {
                 // Errors are logged and swallowed so they do not escape to the caller. The delayed

@@ -148,6 +148,13 @@ internal static class Talk
 
     private static void Animate()
     {
+        // Newt's body is found as NewtVoice.Send finds it: the first whose name starts with ShopkeeperBody.
+        foreach (CharacterBody body in CharacterBody.readOnlyInstancesList)
+            if (body && body.name.StartsWith("ShopkeeperBody", System.StringComparison.Ordinal))
+            {
+                NewtFxMessage.Send(body.gameObject, 3);
+                break;
+            }
     }
 
     private static NetworkUser UserOf(Inventory inv)
