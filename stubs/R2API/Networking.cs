@@ -48,13 +48,13 @@ namespace R2API.Networking
             return true;
         }
 
-        // Everything runs in one process: while a server runs, the host is both the server and the only client,
-        // so each destination in the flags receives the bytes once.
+        // Everything runs in one process: while a server runs or a client is connected, this process is both
+        // ends, so each destination in the flags receives the bytes once.
         internal static void Send(INetMessage message, NetworkDestination destination)
         {
             if (message == null) throw new ArgumentNullException(nameof(message));
             var type = message.GetType();
-            if (!NetworkServer.active)
+            if (!NetworkServer.active && !NetworkClient.active)
             {
                 Log.LogWarning(type.FullName + " not sent to " + destination + ": no server or client is running.");
                 return;
