@@ -142,7 +142,7 @@ namespace NewtsBargain {
                     target = newt.hurtBoxGroup.hurtBoxes[0];
                 // The target is built from the field's own type with the hurtbox as its argument.
                 // If the field is missing this throws, and the vanilla scan runs.
-                if (target) currentTarget.SetValue(__instance, Activator.CreateInstance(currentTarget.FieldType, target));
+                if (target) currentTarget.SetValue(__instance, Activator.CreateInstance(currentTarget.FieldType, new object[] { target }));
 
                 // The reticle sits on his fingertip.
                 Indicator ind = indicator != null ? indicator.GetValue(__instance) as Indicator : null;

@@ -71,23 +71,21 @@ static class VoidReflectPatch
                 return true;
             }
 
-            // Both body and master are recorded because the death patch matches the death report
-            // on either one.
-            reflected.Add(attacker.gameObject);
-            if (attacker.master) reflected.Add(attacker.master.gameObject);
-
             var newt = __instance.gameObject;
             // Read before the kill, so the answer reflects the inventory at the moment of the hit.
             bool saved = HasBrothersPromise(attacker.inventory);
+            // Both body and master are recorded because the death patch matches the death report
+            // on either one. The death comes inside Suicide, so a saved player is never recorded.
+            if (!saved)
+            {
+                reflected.Add(attacker.gameObject);
+                if (attacker.master) reflected.Add(attacker.master.gameObject);
+            }
             var victim = attacker.master;
             attacker.healthComponent.Suicide(newt, newt, new DamageTypeCombo(DamageType.VoidDeath, DamageTypeExtended.Generic, DamageSource.NoneSpecified));
             KickPatch.quietOnce = true;
             if (saved)
             {
-                // Dropped here so the death-quote patch does not match this player on a later
-                // death.
-                if (victim) reflected.Remove(victim.gameObject);
-                reflected.Remove(attacker.gameObject);
                 KickAfterRevive(newt, victim, 0);
             }
             else

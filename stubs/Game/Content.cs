@@ -186,6 +186,12 @@ namespace RoR2
                 critGlasses, DLC1Content.Items.CritGlassesVoid, bleed, bleedVoid, extraLife, extraLifeVoid, knurl, gland, zoea,
                 Item("ExtraLifeConsumed", "Dio's Best Friend (Consumed)", ItemTier.NoTier),
             };
+            // An item of the game's gated by an unlockable that carries no unlock texts.
+            var bear = Item("Bear", "Tougher Times", ItemTier.Tier1);
+            bear.unlockableDef = ScriptableObject.CreateInstance<UnlockableDef>();
+            bear.unlockableDef.name = bear.unlockableDef.cachedName = "Items.Bear";
+            bear.unlockableDef.nameToken = bear.nameToken;
+            items.Add(bear);
             var equipment = new List<EquipmentDef>
             {
                 Equipment("LunarPortalOnUse", null, true), Equipment("Meteor", "Glowing Meteorite", true),
@@ -197,7 +203,7 @@ namespace RoR2
             var mage = ScriptableObject.CreateInstance<UnlockableDef>();
             mage.name = mage.cachedName = "Characters.Mage";
             mage.nameToken = "MAGE_BODY_NAME";
-            var unlockables = new List<UnlockableDef> { mage };
+            var unlockables = new List<UnlockableDef> { mage, bear.unlockableDef };
             foreach (var pack in packs)
             {
                 items.AddRange(pack.itemDefs);

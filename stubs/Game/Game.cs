@@ -17,13 +17,13 @@ namespace RoR2
     {
         public const string ShopkeeperKey = "RoR2/Base/Shopkeeper/ShopkeeperBody.prefab";
         public const string CommandCubeKey = "RoR2/Base/Command/CommandCube.prefab";
+        public const string LunarChestKey = "RoR2/Base/LunarChest/LunarChest.prefab";
 
         // Survivors' bodies of the players of the current run, in order.
         public static readonly List<CharacterMaster> players = new List<CharacterMaster>();
         // Every expansion a new run enables.
         public static readonly HashSet<string> expansions = new HashSet<string> { "DLC1", "DLC2", "DLC3", "DLC4" };
         public static ulong seed = 1;
-        static BasicPickupDropTable lunarPodTable;
 
         // Loads the game's content and the mods' content packs, builds the catalogs and prefabs, then fires onLoad.
         public static void Load(bool withCommandCube = true)
@@ -40,8 +40,7 @@ namespace RoR2
             foreach (var fx in new[] { "BossHunterKillEffect", "BossHunterHatEffect", "BossHunterGunEffect", "BossHunterIndicator" })
                 Addressables.Register("RoR2/DLC1/BossHunter/" + fx + ".prefab", new GameObject(fx).MarkAsPrefab());
             KickFromShop.stompEffectPrefab = new GameObject("NewtStompEffect").MarkAsPrefab();
-            lunarPodTable = ScriptableObject.CreateInstance<BasicPickupDropTable>();
-            lunarPodTable.source = run => run.availableLunarCombinedDropList;
+            Addressables.Register(LunarChestKey, LunarPodPrefab());
             AchievementManager.Collect();
             RoR2Application.FireOnLoad();
         }
@@ -72,7 +71,7 @@ namespace RoR2
             var cm = model.AddComponent<CharacterModel>();
             var hat = Child(model, "DisplayTricorn");
             hat.transform.localPosition = new Vector3(0, 1.8f, 0);
-            var gun = Child(model, "DisplayTricornGun");
+            var gun = Child(model, "DisplayBossHunterGun");
             gun.transform.localPosition = new Vector3(0.4f, 1f, 0.3f);
             cm.equipmentDisplays.Add(hat);
             cm.equipmentDisplays.Add(gun);
@@ -182,12 +181,23 @@ namespace RoR2
             if (scene.cachedName == "bazaar") PopulateBazaar();
             else if (scene.cachedName != "moon2" && scene.cachedName != "arena")
             {
-                var pod = Purchasable("LunarChest", CostTypeIndex.LunarCoin, 1, new Vector3(-5, 0, 5));
-                var chest = pod.AddComponent<ChestBehavior>();
-                chest.dropTable = lunarPodTable;
-                pod.GetComponent<PurchaseInteraction>().onPurchase.AddListener(_ => chest.Open());
+                var pod = Addressables.LoadAssetAsync<GameObject>(LunarChestKey).WaitForCompletion();
+                NetworkServer.Spawn(Object.Instantiate(pod, new Vector3(-5, 0, 5), Quaternion.identity));
             }
             EngineLoop.Frame();
+        }
+
+        // The lunar pod: bought for a lunar coin, it rolls from the run's lunar pool when placed.
+        static GameObject LunarPodPrefab()
+        {
+            var pod = new GameObject("LunarChest", typeof(NetworkIdentity));
+            var purchase = pod.AddComponent<PurchaseInteraction>();
+            purchase.costType = CostTypeIndex.LunarCoin;
+            purchase.cost = 1;
+            var table = ScriptableObject.CreateInstance<BasicPickupDropTable>();
+            table.source = run => run.availableLunarCombinedDropList;
+            pod.AddComponent<ChestBehavior>().dropTable = table;
+            return pod.MarkAsPrefab();
         }
 
         static GameObject Purchasable(string name, CostTypeIndex costType, int cost, Vector3 at)
@@ -245,6 +255,16 @@ namespace RoR2
             NetworkServer.Spawn(go);
             EntityStateMachine.FindByCustomName(go, "Body").SetNextState(new SpawnState());
             return go.GetComponent<CharacterBody>();
+        }
+
+        // A boss (a champion) of the body prefab spawns at the position, as the director would send one.
+        public static CharacterBody SpawnBoss(string bodyName, Vector3 position)
+        {
+            var go = Object.Instantiate(BodyCatalog.GetBodyPrefab(BodyCatalog.FindBodyIndex(bodyName)), position, Quaternion.identity);
+            var body = go.GetComponent<CharacterBody>();
+            body.isChampion = true;
+            NetworkServer.Spawn(go);
+            return body;
         }
 
         public static CharacterBody Newt => CharacterBody.readOnlyInstancesList.FirstOrDefault(b => b && b.name.StartsWith("ShopkeeperBody"));

@@ -95,29 +95,43 @@ namespace RoR2
                 availableLunarItemDropList, availableLunarEquipmentDropList, availableEquipmentDropList, availableLunarCombinedDropList,
                 availableVoidTier1DropList, availableHexTierDropList }) l.Clear();
             foreach (var item in ItemCatalog.allItemDefs)
-            {
-                if (item.hidden || !IsUnlockableUnlocked(item.unlockableDef)) continue;
-                availableItems.Add(item.itemIndex);
-                var p = PickupCatalog.FindPickupIndex(item.itemIndex);
-                switch (item.tier)
-                {
-                    case ItemTier.Tier1: availableTier1DropList.Add(p); break;
-                    case ItemTier.Tier2: availableTier2DropList.Add(p); break;
-                    case ItemTier.Tier3: availableTier3DropList.Add(p); break;
-                    case ItemTier.Boss: availableBossDropList.Add(p); break;
-                    case ItemTier.Lunar: availableLunarItemDropList.Add(p); availableLunarCombinedDropList.Add(p); break;
-                    case ItemTier.VoidTier1: availableVoidTier1DropList.Add(p); break;
-                    case ItemTier.HexTier: availableHexTierDropList.Add(p); break;
-                }
-            }
+                if (!item.hidden && IsUnlockableUnlocked(item.unlockableDef)) AddItem(item);
             foreach (var eq in EquipmentCatalog.allEquipmentDefs)
+                if (eq.name != "BossHunterConsumed" && IsUnlockableUnlocked(eq.unlockableDef)) AddEquipment(eq);
+        }
+
+        void AddItem(ItemDef item)
+        {
+            availableItems.Add(item.itemIndex);
+            var p = PickupCatalog.FindPickupIndex(item.itemIndex);
+            switch (item.tier)
             {
-                if (eq.name == "BossHunterConsumed" || !IsUnlockableUnlocked(eq.unlockableDef)) continue;
-                availableEquipment.Add(eq.equipmentIndex);
-                var p = PickupCatalog.FindPickupIndex(eq.equipmentIndex);
-                if (eq.isLunar) { availableLunarEquipmentDropList.Add(p); availableLunarCombinedDropList.Add(p); }
-                else availableEquipmentDropList.Add(p);
+                case ItemTier.Tier1: availableTier1DropList.Add(p); break;
+                case ItemTier.Tier2: availableTier2DropList.Add(p); break;
+                case ItemTier.Tier3: availableTier3DropList.Add(p); break;
+                case ItemTier.Boss: availableBossDropList.Add(p); break;
+                case ItemTier.Lunar: availableLunarItemDropList.Add(p); availableLunarCombinedDropList.Add(p); break;
+                case ItemTier.VoidTier1: availableVoidTier1DropList.Add(p); break;
+                case ItemTier.HexTier: availableHexTierDropList.Add(p); break;
             }
+        }
+
+        void AddEquipment(EquipmentDef eq)
+        {
+            availableEquipment.Add(eq.equipmentIndex);
+            var p = PickupCatalog.FindPickupIndex(eq.equipmentIndex);
+            if (eq.isLunar) { availableLunarEquipmentDropList.Add(p); availableLunarCombinedDropList.Add(p); }
+            else availableEquipmentDropList.Add(p);
+        }
+
+        // A user of the run unlocked something mid-run: what it gates joins the lists, and every drop table is rebuilt.
+        internal void OnServerUnlockableGranted(UnlockableDef def)
+        {
+            foreach (var item in ItemCatalog.allItemDefs)
+                if (item.unlockableDef == def && !item.hidden && !availableItems.Contains(item.itemIndex)) AddItem(item);
+            foreach (var eq in EquipmentCatalog.allEquipmentDefs)
+                if (eq.unlockableDef == def && !availableEquipment.Contains(eq.equipmentIndex)) AddEquipment(eq);
+            PickupDropTable.RegenerateAll(this);
         }
 
         // The run moves on: one more stage cleared, and the next scene loads.
@@ -203,7 +217,13 @@ namespace RoR2
         public PickupDropTable dropTable;
         public UniquePickup currentPickup { get; private set; }
 
-        void Start() { if (NetworkServer.active) Roll(); }
+        void Start()
+        {
+            // Buying the pod opens it.
+            var purchase = GetComponent<PurchaseInteraction>();
+            if (purchase) purchase.onPurchase.AddListener(_ => Open());
+            if (NetworkServer.active) Roll();
+        }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Roll()

@@ -99,14 +99,15 @@ namespace RoR2
             panel.SetPickupOptions(options);
         }
 
-        // A client's choice reaches the server: an available option is taken, and the panel closes.
+        // A client's choice reaches the server: an available option is taken (the participant still known to the
+        // handlers), then the panel closes.
         public void SubmitChoice(int index)
         {
             if (index < 0 || index >= options.Length || !options[index].available) return;
             var picked = options[index].pickup;
-            ClosePanel();
             onPickupSelected.Invoke(picked.pickupIndex.value);
             onUniquePickupSelected.Invoke(picked);
+            ClosePanel();
         }
 
         public void ClosePanel()
@@ -381,9 +382,10 @@ namespace RoR2.UI.LogBook
 
     public static class LogBookController
     {
-        // One entry per pickup, as the logbook lists them.
-        public static Entry[] BuildPickupEntries()
-            => PickupCatalog.allPickups.Select(p => new Entry { nameToken = p.nameToken, extraData = p.pickupIndex }).ToArray();
+        // The logbook's pickup page as the viewer hovers each of its entries: one tooltip per pickup.
+        public static Dictionary<PickupIndex, TooltipContent> OpenPickupPage(UserProfile viewer)
+            => PickupCatalog.allPickups.ToDictionary(p => p.pickupIndex,
+                p => GetPickupTooltipContent(new Entry { nameToken = p.nameToken, extraData = p.pickupIndex }, viewer));
 
         // A pickup's tooltip: how to unlock it while the viewer hasn't, what unlocked it once they have.
         [MethodImpl(MethodImplOptions.NoInlining)]

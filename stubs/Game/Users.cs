@@ -64,6 +64,8 @@ namespace RoR2
         public LocalUser localUser;
         public string userName;
         public uint lunarCoins;
+        // The server gives the user lunar coins (picked up, or rewarded).
+        public void AwardLunarCoins(uint count) { lunarCoins += count; }
         public PlayerCharacterMasterController masterController;
         public CharacterMaster master => masterController ? masterController.master : null;
         // What the user's profile has unlocked, as the server sees it.
@@ -80,7 +82,13 @@ namespace RoR2
             unlockables = user.userProfile.Unlocked.ToList();
         }
         internal bool HasUnlockable(UnlockableDef def) => unlockables.Contains(def);
-        internal void ServerHandleUnlock(UnlockableDef def) { if (!unlockables.Contains(def)) unlockables.Add(def); }
+        // The server learns of the unlock; the run makes what it gates available at once.
+        internal void ServerHandleUnlock(UnlockableDef def)
+        {
+            if (unlockables.Contains(def)) return;
+            unlockables.Add(def);
+            if (Run.instance) Run.instance.OnServerUnlockableGranted(def);
+        }
     }
 
     public class AchievementDef
