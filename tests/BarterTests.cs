@@ -228,7 +228,6 @@ namespace NewtsBargain.Tests
         [Fact]
         public void WithoutACommandCubeBarterTradesOutright() => World.Isolated(typeof(BarterTests), nameof(NoCommandCube));
 
-#pragma warning disable xUnit1013 // run by World.Isolated in a child process
         public static void NoCommandCube()
         {
             World.Start(withCommandCube: false);
@@ -241,6 +240,5 @@ namespace NewtsBargain.Tests
             Assert.Equal((0, 0), (Count(0, "Pearl"), Count(0, "LunarDagger")));
             Assert.Equal(Elegy, Game.Droplets().Single().pickup.pickupIndex);
         }
-#pragma warning restore xUnit1013
     }
 }

@@ -1,6 +1,5 @@
 // The other mods' jobs (issue 9). With mods installed the plug-in has to be loaded in the same loader call, so
 // each of those scenarios runs in a child process (World.Isolated); the world without them is the main process.
-#pragma warning disable xUnit1013 // the scenarios are public for World.Isolated, not tests of their own
 using System.Collections.Generic;
 using System.Linq;
 using EnemiesReturns;

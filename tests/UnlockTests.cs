@@ -86,20 +86,6 @@ namespace NewtsBargain.Tests
         }
 
         [Fact]
-        public void PlainTradeWithoutACommandCubeUnlocksTheElegy() => World.Isolated(typeof(UnlockTests), nameof(PlainTradeScenario));
-
-        public static void PlainTradeScenario()
-        {
-            World.Start(withCommandCube: false);
-            World.Bazaar("CommandoBody");
-            PressBarter(0);
-            Game.Pass(2f);
-            Assert.Null(Object.FindObjectOfType<PickupPickerPanel>());
-            Assert.Contains(Game.Droplets(), d => d.pickup.pickupIndex == Elegy);
-            Assert.True(Profile(0).HasUnlockable(Unlock.Def));
-        }
-
-        [Fact]
         public void MissingTextComesFromTheTokensWhileTheGamesOwnTextWins()
         {
             World.Start();

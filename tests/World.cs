@@ -70,6 +70,9 @@ namespace NewtsBargain.Tests
         public static void Bazaar(params string[] survivors)
         {
             Start();
+            // Lines still waiting from an earlier test's Bazaar lapse outside it.
+            Game.EndRun();
+            Game.Pass(13f);
             Game.StartRun(survivors);
             Game.EnterStage("bazaar");
             Game.Pass(3f);

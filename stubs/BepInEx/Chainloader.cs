@@ -15,9 +15,6 @@ namespace BepInEx.Bootstrap
         // Every started plug-in by GUID.
         public static Dictionary<string, PluginInfo> PluginInfos { get; } = new Dictionary<string, PluginInfo>();
 
-        // One line per plug-in refused for a missing hard dependency.
-        public static List<string> DependencyErrors { get; } = new List<string>();
-
         // Stand-in loader: starts every BepInPlugin class in the assemblies, dependencies first, each on its
         // own GameObject (named after the plug-in, DontDestroyOnLoad). Already loaded GUIDs are skipped.
         public static void Load(params Assembly[] assemblies)
@@ -31,11 +28,6 @@ namespace BepInEx.Bootstrap
                     var metadata = (BepInPlugin)Attribute.GetCustomAttribute(type, typeof(BepInPlugin), false);
                     if (metadata == null) continue;
                     if (PluginInfos.ContainsKey(metadata.GUID)) continue;
-                    if (found.ContainsKey(metadata.GUID))
-                    {
-                        log.LogWarning("Skipping " + type.FullName + ": another plug-in already has the GUID " + metadata.GUID);
-                        continue;
-                    }
                     found[metadata.GUID] = new PluginInfo(metadata, type);
                 }
             }
@@ -62,18 +54,15 @@ namespace BepInEx.Bootstrap
 
         private static void Start(PluginInfo info)
         {
+            // A plug-in whose hard dependency isn't loaded is refused.
             var missing = info.Dependencies
                 .Where(d => (d.Flags & BepInDependency.DependencyFlags.HardDependency) != 0 && !PluginInfos.ContainsKey(d.DependencyGUID))
-                .Select(d => d.DependencyGUID)
-                .ToList();
+                .Select(d => d.DependencyGUID).ToList();
             if (missing.Count > 0)
             {
-                string message = "Could not load [" + info + "] because it has missing dependencies: " + string.Join(", ", missing);
-                DependencyErrors.Add(message);
-                log.LogError(message);
+                log.LogError("Could not load [" + info + "] because it has missing dependencies: " + string.Join(", ", missing));
                 return;
             }
-
             log.LogInfo("Loading [" + info + "]");
             PluginInfos[info.Metadata.GUID] = info;
             GameObject holder = null;
@@ -81,7 +70,7 @@ namespace BepInEx.Bootstrap
             {
                 holder = new GameObject(info.Metadata.Name);
                 UnityEngine.Object.DontDestroyOnLoad(holder);
-                info.Instance = (BaseUnityPlugin)holder.AddComponent(info.Type);
+                holder.AddComponent(info.Type);
             }
             catch (Exception e)
             {

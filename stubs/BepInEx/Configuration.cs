@@ -1,7 +1,6 @@
 // Stand-in for the BepInEx mod loader's configuration files (.cfg): reading, binding, orphans, saving.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -38,8 +37,6 @@ namespace BepInEx.Configuration
 
         public override bool Equals(object obj) { return Equals(obj as ConfigDefinition); }
         public override int GetHashCode() { return HashCode.Combine(Section, Key); }
-        public static bool operator ==(ConfigDefinition a, ConfigDefinition b) { return ReferenceEquals(a, null) ? ReferenceEquals(b, null) : a.Equals(b); }
-        public static bool operator !=(ConfigDefinition a, ConfigDefinition b) { return !(a == b); }
         public override string ToString() { return Section + "." + Key; }
     }
 
@@ -51,16 +48,6 @@ namespace BepInEx.Configuration
         }
 
         public string Description { get; }
-    }
-
-    public sealed class SettingChangedEventArgs : EventArgs
-    {
-        public SettingChangedEventArgs(ConfigEntryBase changedSetting)
-        {
-            ChangedSetting = changedSetting;
-        }
-
-        public ConfigEntryBase ChangedSetting { get; }
     }
 
     public abstract class ConfigEntryBase
@@ -102,21 +89,13 @@ namespace BepInEx.Configuration
             sb.Append("# Setting type: ").Append(SettingType.Name).Append('\n');
             sb.Append("# Default value: ").Append(ValueText.ToText(DefaultValue, SettingType)).Append('\n');
             if (SettingType.IsEnum)
-            {
-                var names = Enum.GetNames(SettingType);
-                if (SettingType.IsDefined(typeof(FlagsAttribute), false))
-                    sb.Append("# Multiple values can be set at the same time by separating them with , (e.g. ")
-                      .Append(string.Join(", ", names.Take(2))).Append(")\n");
-                sb.Append("# Acceptable values: ").Append(string.Join(", ", names)).Append('\n');
-            }
+                sb.Append("# Acceptable values: ").Append(string.Join(", ", Enum.GetNames(SettingType))).Append('\n');
         }
 
         protected void OnSettingChanged()
         {
             ConfigFile.OnSettingChanged(this);
         }
-
-        internal abstract void RaiseSettingChanged(SettingChangedEventArgs args);
     }
 
     public sealed class ConfigEntry<T> : ConfigEntryBase
@@ -129,9 +108,7 @@ namespace BepInEx.Configuration
             value = initialValue;
         }
 
-        public event EventHandler SettingChanged;
-
-        // Setting a different value raises SettingChanged and, when the file's SaveOnConfigSet is on, saves it.
+        // Setting a different value saves the file (not while the file is being read).
         public T Value
         {
             get { return value; }
@@ -148,13 +125,6 @@ namespace BepInEx.Configuration
             get { return Value; }
             set { Value = (T)value; }
         }
-
-        internal override void RaiseSettingChanged(SettingChangedEventArgs args)
-        {
-            SettingChanged?.Invoke(this, args);
-        }
-
-        public override string ToString() { return Definition + " = " + GetSerializedValue(); }
     }
 
     // One .cfg file: its bound settings plus the lines read from it that no setting claimed yet (orphans).
@@ -166,66 +136,26 @@ namespace BepInEx.Configuration
         private readonly BepInPlugin ownerMetadata;
         private bool reloading;
 
-        public ConfigFile(string configPath, bool saveOnInit) : this(configPath, saveOnInit, null)
-        {
-        }
-
         public ConfigFile(string configPath, bool saveOnInit, BepInPlugin ownerMetadata)
         {
-            if (configPath == null) throw new ArgumentNullException(nameof(configPath));
             ConfigFilePath = Path.GetFullPath(configPath);
             this.ownerMetadata = ownerMetadata;
             if (File.Exists(ConfigFilePath)) Reload();
-            else if (saveOnInit) Save();
         }
 
         public string ConfigFilePath { get; }
-        public bool SaveOnConfigSet { get; set; } = true;
 
         // Lines of the file that no Bind has claimed; kept and written back by Save.
         private Dictionary<ConfigDefinition, string> OrphanedEntries { get; } = new Dictionary<ConfigDefinition, string>();
-
-        public event EventHandler<SettingChangedEventArgs> SettingChanged;
-        public event EventHandler ConfigReloaded;
-
-        public ICollection<ConfigDefinition> Keys { get { return entries.Keys; } }
-        public int Count { get { return entries.Count; } }
-        public bool ContainsKey(ConfigDefinition key) { return entries.ContainsKey(key); }
-        public ConfigEntryBase this[ConfigDefinition key] { get { return entries[key]; } }
-        public ConfigEntryBase this[string section, string key] { get { return entries[new ConfigDefinition(section, key)]; } }
-
-        public bool TryGetEntry<T>(ConfigDefinition definition, out ConfigEntry<T> entry)
-        {
-            ConfigEntryBase found;
-            entry = entries.TryGetValue(definition, out found) ? found as ConfigEntry<T> : null;
-            return entry != null;
-        }
-
-        public bool TryGetEntry<T>(string section, string key, out ConfigEntry<T> entry)
-        {
-            return TryGetEntry(new ConfigDefinition(section, key), out entry);
-        }
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
         {
             return Bind(new ConfigDefinition(section, key), defaultValue, new ConfigDescription(description));
         }
 
-        // Takes the value from the file's orphaned line when there is one, else the default; binding the
-        // same setting again with the same type gives the same entry.
+        // Takes the value from the file's orphaned line when there is one, else the default.
         public ConfigEntry<T> Bind<T>(ConfigDefinition definition, T defaultValue, ConfigDescription configDescription = null)
         {
-            if (!ValueText.CanConvert(typeof(T)))
-                throw new ArgumentException("Type " + typeof(T) + " is not supported by the config system.");
-            ConfigEntryBase existing;
-            if (entries.TryGetValue(definition, out existing))
-            {
-                var same = existing as ConfigEntry<T>;
-                if (same == null)
-                    throw new ArgumentException("The setting " + definition + " is already bound with type " + existing.SettingType.Name + ".");
-                return same;
-            }
-
             T initial = defaultValue;
             string raw;
             if (OrphanedEntries.TryGetValue(definition, out raw))
@@ -238,12 +168,11 @@ namespace BepInEx.Configuration
 
             var entry = new ConfigEntry<T>(this, definition, defaultValue, initial, configDescription);
             entries[definition] = entry;
-            if (SaveOnConfigSet) Save();
+            Save();
             return entry;
         }
 
-        // Re-reads the file: bound settings take its values (raising SettingChanged when they differ),
-        // the other lines become the orphans.
+        // Re-reads the file: bound settings take its values, the other lines become the orphans.
         public void Reload()
         {
             reloading = true;
@@ -275,19 +204,15 @@ namespace BepInEx.Configuration
             {
                 reloading = false;
             }
-            ConfigReloaded?.Invoke(this, EventArgs.Empty);
         }
 
         // Writes every bound setting (with its comment lines) and every orphaned line, by section and key.
         public void Save()
         {
             var sb = new StringBuilder();
-            if (ownerMetadata != null)
-            {
-                sb.Append("## Settings file was created by plugin ").Append(ownerMetadata.Name)
-                  .Append(" v").Append(ownerMetadata.Version).Append('\n');
-                sb.Append("## Plugin GUID: ").Append(ownerMetadata.GUID).Append("\n\n");
-            }
+            sb.Append("## Settings file was created by plugin ").Append(ownerMetadata.Name)
+              .Append(" v").Append(ownerMetadata.Version).Append('\n');
+            sb.Append("## Plugin GUID: ").Append(ownerMetadata.GUID).Append("\n\n");
 
             var all = entries.Keys.Concat(OrphanedEntries.Keys).ToList();
             foreach (var section in all.Select(d => d.Section).Distinct().OrderBy(s => s, StringComparer.Ordinal))
@@ -317,30 +242,18 @@ namespace BepInEx.Configuration
 
         internal void OnSettingChanged(ConfigEntryBase entry)
         {
-            var args = new SettingChangedEventArgs(entry);
-            entry.RaiseSettingChanged(args);
-            SettingChanged?.Invoke(this, args);
-            if (!reloading && SaveOnConfigSet) Save();
+            if (!reloading) Save();
         }
     }
 
-    // How setting values are written to and read from the file: invariant culture, bools as true/false,
-    // enums by name, strings with \ escapes.
+    // How setting values are written to and read from the file: bools as true/false, enums by name (the plug-in's
+    // settings are of no other type).
     internal static class ValueText
     {
-        public static bool CanConvert(Type type)
-        {
-            return type == typeof(string) || type == typeof(bool) || type.IsEnum || type == typeof(decimal)
-                || (type.IsPrimitive && type != typeof(char) && type != typeof(IntPtr) && type != typeof(UIntPtr));
-        }
-
         public static string ToText(object value, Type type)
         {
-            if (value == null) return "";
-            if (type == typeof(string)) return Escape((string)value);
             if (type == typeof(bool)) return (bool)value ? "true" : "false";
-            if (type.IsEnum) return value.ToString();
-            return Convert.ToString(value, CultureInfo.InvariantCulture);
+            return value.ToString();
         }
 
         public static bool TryParse(string text, Type type, out object value)
@@ -348,53 +261,14 @@ namespace BepInEx.Configuration
             value = null;
             try
             {
-                if (type == typeof(string)) value = Unescape(text);
-                else if (type == typeof(bool)) value = bool.Parse(text);
-                else if (type.IsEnum) value = Enum.Parse(type, text, true);
-                else value = Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
+                if (type == typeof(bool)) value = bool.Parse(text);
+                else value = Enum.Parse(type, text, true);
                 return true;
             }
-            catch (Exception e) when (e is FormatException || e is ArgumentException || e is OverflowException || e is InvalidCastException)
+            catch (Exception e) when (e is FormatException || e is ArgumentException || e is OverflowException)
             {
                 return false;
             }
-        }
-
-        private static string Escape(string s)
-        {
-            var sb = new StringBuilder(s.Length);
-            foreach (char c in s)
-            {
-                switch (c)
-                {
-                    case '\\': sb.Append("\\\\"); break;
-                    case '\n': sb.Append("\\n"); break;
-                    case '\r': sb.Append("\\r"); break;
-                    case '\t': sb.Append("\\t"); break;
-                    case '"': sb.Append("\\\""); break;
-                    default: sb.Append(c); break;
-                }
-            }
-            return sb.ToString();
-        }
-
-        private static string Unescape(string s)
-        {
-            var sb = new StringBuilder(s.Length);
-            for (int i = 0; i < s.Length; i++)
-            {
-                char c = s[i];
-                if (c != '\\' || i + 1 == s.Length) { sb.Append(c); continue; }
-                char n = s[++i];
-                switch (n)
-                {
-                    case 'n': sb.Append('\n'); break;
-                    case 'r': sb.Append('\r'); break;
-                    case 't': sb.Append('\t'); break;
-                    default: sb.Append(n); break;
-                }
-            }
-            return sb.ToString();
         }
     }
 }

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using BepInEx.Bootstrap;
 using BepInEx.Configuration;
 using BepInEx.Logging;
 using UnityEngine;
@@ -57,8 +56,6 @@ namespace BepInEx
 
         public BepInPlugin Metadata { get; }
         public IEnumerable<BepInDependency> Dependencies { get; }
-        public BaseUnityPlugin Instance { get; internal set; }
-        public string TypeName { get { return Type.FullName; } }
         internal Type Type { get; }
 
         public override string ToString() { return Metadata.Name + " " + Metadata.Version; }
@@ -76,27 +73,16 @@ namespace BepInEx
         }
     }
 
-    // A plug-in's main class. Its Config, Logger and Info exist before its Awake runs.
+    // A plug-in's main class. Its Config and Logger exist before its Awake runs.
     public abstract class BaseUnityPlugin : MonoBehaviour
     {
         protected BaseUnityPlugin()
         {
             var metadata = (BepInPlugin)Attribute.GetCustomAttribute(GetType(), typeof(BepInPlugin), false);
-            if (metadata == null)
-                throw new InvalidOperationException("Can't create " + GetType().FullName + ": a BaseUnityPlugin needs a BepInPlugin attribute.");
-
-            // The Chainloader registers the info before it adds the component; a plug-in added by hand gets its own.
-            PluginInfo info;
-            if (!Chainloader.PluginInfos.TryGetValue(metadata.GUID, out info) || !ReferenceEquals(info.Instance, null))
-                info = new PluginInfo(metadata, GetType());
-            info.Instance = this;
-            Info = info;
-
             Logger = new ManualLogSource(metadata.Name);
             Config = new ConfigFile(Path.Combine(Paths.ConfigPath, metadata.GUID + ".cfg"), false, metadata);
         }
 
-        public PluginInfo Info { get; }
         public ConfigFile Config { get; }
         protected ManualLogSource Logger { get; }
     }

@@ -5,65 +5,35 @@ using UnityEngine.ResourceManagement.AsyncOperations;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
+    public enum TextureFormat { RGBA32 = 4 }
+    public enum FilterMode { Bilinear }
+    public enum TextureWrapMode { Repeat, Clamp }
 
     public class Texture : Object
     {
-        public virtual int width { get; protected set; }
-        public virtual int height { get; protected set; }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
     }
 
+    // Textures and sprites are only made, never read back: their pixels and data aren't kept.
     public class Texture2D : Texture
     {
-        readonly Color[] pixels;
-
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
-        {
-            this.width = width;
-            this.height = height;
-            format = textureFormat;
-            pixels = new Color[Math.Max(0, width * height)];
-        }
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) { }
 
-        public TextureFormat format { get; }
-
-        public void SetPixel(int x, int y, Color color)
-        {
-            if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = color;
-        }
-        public Color GetPixel(int x, int y)
-            => pixels[Math.Clamp(y, 0, height - 1) * width + Math.Clamp(x, 0, width - 1)];
+        public void SetPixel(int x, int y, Color color) { }
         public void Apply() { }
     }
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; }
-
-        // pivot is given normalized (0..1 of the rect) and kept in pixels, as the engine reports it.
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f)
-            => new Sprite { texture = texture, rect = rect, pivot = Vector2.Scale(pivot, rect.size), pixelsPerUnit = pixelsPerUnit };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f) => new Sprite();
     }
 
-    public class Renderer : Component
-    {
-        public bool enabled { get; set; } = true;
-    }
+    public class Renderer : Component { }
     public class MeshRenderer : Renderer { }
 
-    public class Collider : Component
-    {
-        public bool enabled { get; set; } = true;
-        public bool isTrigger { get; set; }
-    }
+    public class Collider : Component { }
     public class BoxCollider : Collider { }
 
     public class Light : Behaviour { }
@@ -73,7 +43,6 @@ namespace UnityEngine
     {
         internal string layerName, stateName;
         public float normalizedTime { get; internal set; }
-        public float length { get; internal set; }
 
         // The state's own name, or "Layer.State".
         public bool IsName(string name)
@@ -122,13 +91,10 @@ namespace UnityEngine
             if (l.current == null) l.current = s;
         }
 
-        public int layerCount => layers.Count;
         public int GetLayerIndex(string layerName) => layers.FindIndex(x => x.name == layerName);
-        public string GetLayerName(int layerIndex) => layers[layerIndex].name;
 
         // Switches the layer (or, with -1, the first layer that has the state) to the state at once.
-        // With no normalizedTime the state starts over, or continues if it is already playing.
-        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
+        public void Play(string stateName, int layer, float normalizedTime)
         {
             Layer l = null;
             State s = null;
@@ -141,7 +107,6 @@ namespace UnityEngine
                 Debug.LogWarning("Animator.Play: state '" + stateName + "' could not be found (layer " + layer + ") on '" + name + "'.");
                 return;
             }
-            if (float.IsNegativeInfinity(normalizedTime)) normalizedTime = l.current == s ? l.normalizedTime : 0f;
             l.current = s;
             l.normalizedTime = Math.Clamp(normalizedTime, 0f, 1f);
         }
@@ -160,7 +125,7 @@ namespace UnityEngine
         {
             if (layerIndex < 0 || layerIndex >= layers.Count || layers[layerIndex].current == null) return default;
             Layer l = layers[layerIndex];
-            return new AnimatorStateInfo { layerName = l.name, stateName = l.current.name, normalizedTime = l.normalizedTime, length = l.current.length };
+            return new AnimatorStateInfo { layerName = l.name, stateName = l.current.name, normalizedTime = l.normalizedTime };
         }
 
         internal void Advance(float deltaTime)
@@ -180,22 +145,12 @@ namespace UnityEngine
 
 namespace UnityEngine.ResourceManagement.AsyncOperations
 {
-    public enum AsyncOperationStatus { None, Succeeded, Failed }
-
     public struct AsyncOperationHandle<TObject>
     {
         readonly TObject result;
-        readonly bool succeeded;
 
-        internal AsyncOperationHandle(TObject result, bool succeeded)
-        {
-            this.result = result;
-            this.succeeded = succeeded;
-        }
+        internal AsyncOperationHandle(TObject result) { this.result = result; }
 
-        public TObject Result => result;
-        public bool IsDone => true;
-        public AsyncOperationStatus Status => succeeded ? AsyncOperationStatus.Succeeded : AsyncOperationStatus.Failed;
         public TObject WaitForCompletion() => result;
     }
 }
@@ -212,12 +167,12 @@ namespace UnityEngine.AddressableAssets
             string k = key?.ToString();
             if (k != null && registry.TryGetValue(k, out Object asset))
             {
-                if (asset is TObject found) return new AsyncOperationHandle<TObject>(found, true);
+                if (asset is TObject found) return new AsyncOperationHandle<TObject>(found);
                 Debug.LogWarning("Addressables: the asset at '" + k + "' is a " + asset.GetType().Name + ", not a " + typeof(TObject).Name + ".");
-                return new AsyncOperationHandle<TObject>(default, false);
+                return default;
             }
             Debug.LogWarning("Addressables: no asset registered under the key '" + k + "'.");
-            return new AsyncOperationHandle<TObject>(default, false);
+            return default;
         }
 
         // Stand-in only: makes an asset loadable under the key.

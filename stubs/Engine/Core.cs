@@ -36,30 +36,15 @@ namespace UnityEngine
             => (T)Cloner.Instantiate(original, null, false, default, default, true);
         public static T Instantiate<T>(T original, Transform parent) where T : Object
             => (T)Cloner.Instantiate(original, parent, false, default, default, false);
-        public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object
-            => (T)Cloner.Instantiate(original, parent, false, default, default, instantiateInWorldSpace);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
             => (T)Cloner.Instantiate(original, null, true, position, rotation, true);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-            => (T)Cloner.Instantiate(original, parent, true, position, rotation, true);
 
         // Immediate: OnDisable/OnDestroy run now and the object tests false from here on.
         public static void Destroy(Object obj)
         {
             if (IsNull(obj)) return;
             if (obj is GameObject go) go.DestroyTree();
-            else if (obj is Transform) Debug.LogError("Can't destroy Transform component of '" + obj.name + "'. Destroy the GameObject instead.");
             else if (obj is Component c) c.DestroyComponent();
-            else
-            {
-                if (obj is ScriptableObject) { Messages.Send(obj, "OnDisable"); Messages.Send(obj, "OnDestroy"); EngineLoop.assets.Remove((ScriptableObject)obj); }
-                obj.destroyed = true;
-            }
-        }
-        public static void Destroy(Object obj, float t)
-        {
-            if (t <= 0f) Destroy(obj);
-            else if (obj) EngineLoop.DestroyLater(obj, t);
         }
         public static void DestroyImmediate(Object obj) => Destroy(obj);
 
@@ -76,7 +61,6 @@ namespace UnityEngine
             foreach (Object o in EngineLoop.LiveObjects(typeof(T))) found.Add((T)o);
             return found.ToArray();
         }
-        public static Object[] FindObjectsOfType(Type type) => EngineLoop.LiveObjects(type).ToArray();
         public static T FindObjectOfType<T>() where T : Object
         {
             var all = EngineLoop.LiveObjects(typeof(T));
@@ -93,7 +77,6 @@ namespace UnityEngine
         bool activeSelfFlag = true;
         internal bool isPrefab, keepOnLoad;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, false) { }
         public GameObject(string name, params Type[] components) : this(name, Array.Exists(components ?? Type.EmptyTypes, t => typeof(RectTransform).IsAssignableFrom(t)))
         {
@@ -109,7 +92,6 @@ namespace UnityEngine
         }
 
         public Transform transform => tf;
-        public GameObject gameObject => this;
         public bool activeSelf => activeSelfFlag;
         public bool activeInHierarchy => !destroyed && activeSelfFlag && (tf.parentTf == null || tf.parentTf.go.activeInHierarchy);
 
@@ -153,15 +135,7 @@ namespace UnityEngine
         public Component AddComponent(Type componentType)
         {
             if (destroyed) throw new InvalidOperationException("AddComponent on a destroyed GameObject '" + name + "'.");
-            if (componentType == null || !typeof(Component).IsAssignableFrom(componentType) || componentType.IsAbstract)
-                throw new ArgumentException("AddComponent: " + componentType + " is not a concrete Component type.");
-            if (typeof(Transform).IsAssignableFrom(componentType))
-            {
-                Debug.LogError("AddComponent: a GameObject already has a Transform.");
-                return null;
-            }
             var c = (Component)Activator.CreateInstance(componentType, true);
-            if (c.wantsRectTransform && !(tf is RectTransform)) SwapToRectTransform();
             Attach(c);
             if (c is MonoBehaviour mb && live)
             {
@@ -170,20 +144,6 @@ namespace UnityEngine
                 if (!mb.destroyed && mb.enabledFlag && live) Messages.Send(mb, "OnEnable");
             }
             return c;
-        }
-
-        void SwapToRectTransform()
-        {
-            var old = tf;
-            var rt = new RectTransform { go = this };
-            rt.CopyLocal(old);
-            rt.parentTf = old.parentTf;
-            if (old.parentTf != null) old.parentTf.children[old.parentTf.children.IndexOf(old)] = rt;
-            rt.children.AddRange(old.children);
-            foreach (Transform child in rt.children) child.parentTf = rt;
-            components[0] = rt;
-            tf = rt;
-            old.MarkDestroyed();
         }
 
         public T GetComponent<T>()
@@ -215,7 +175,6 @@ namespace UnityEngine
             foreach (T t in Descend<T>(includeInactive)) found.Add(t);
             return found.ToArray();
         }
-        public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T GetComponentInParent<T>(bool includeInactive = false)
         {
             for (Transform t = tf; t != null; t = t.parentTf)
@@ -226,7 +185,6 @@ namespace UnityEngine
             }
             return default;
         }
-        public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
 
         // Self first, then depth-first through the children; inactive objects only when asked.
         IEnumerable<T> Descend<T>(bool includeInactive)
@@ -268,7 +226,7 @@ namespace UnityEngine
 
         public GameObject gameObject => go;
         public Transform transform => go?.tf;
-        public override string name { get => go != null ? go.name : base.name; set { if (go != null) go.name = value; else base.name = value; } }
+        public override string name => go != null ? go.name : base.name;
 
         public T GetComponent<T>() => go.GetComponent<T>();
         public Component GetComponent(Type type) => go.GetComponent(type);
@@ -277,11 +235,9 @@ namespace UnityEngine
         public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>() => go.GetComponentsInChildren<T>(false);
-        public T GetComponentInParent<T>(bool includeInactive = false) => go.GetComponentInParent<T>(includeInactive);
         public T GetComponentInParent<T>() => go.GetComponentInParent<T>(false);
 
         // Hooks for the engine's own components.
-        internal virtual bool wantsRectTransform => false;
         internal virtual void AfterClone() { }
         internal virtual void OnEngineDestroy() { }
 
@@ -341,11 +297,9 @@ namespace UnityEngine
             if (co.done) EngineLoop.coroutines.Remove(co);
             return co;
         }
-        public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
-        public void StopAllCoroutines() => EngineLoop.StopCoroutines(this);
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal Transform parentTf;
         internal readonly List<Transform> children = new List<Transform>();
@@ -353,11 +307,8 @@ namespace UnityEngine
         Quaternion localRot = Quaternion.identity;
         Vector3 localScl = Vector3.one;
 
-        public Transform parent { get => parentTf; set => SetParent(value, true); }
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
+        public Transform parent => parentTf;
         public Transform root { get { Transform t = this; while (t.parentTf != null) t = t.parentTf; return t; } }
-        public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
 
         public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays)
@@ -408,7 +359,6 @@ namespace UnityEngine
         }
 
         public Vector3 localPosition { get => localPos; set => localPos = value; }
-        public Quaternion localRotation { get => localRot; set => localRot = value; }
         public Vector3 localScale { get => localScl; set => localScl = value; }
 
         public Vector3 position
@@ -424,10 +374,6 @@ namespace UnityEngine
         public Vector3 lossyScale => parentTf == null ? localScl : Vector3.Scale(parentTf.lossyScale, localScl);
 
         public Vector3 forward => rotation * Vector3.forward;
-        public Vector3 right => rotation * Vector3.right;
-        public Vector3 up => rotation * Vector3.up;
-
-        public void SetPositionAndRotation(Vector3 pos, Quaternion rot) { position = pos; rotation = rot; }
 
         public Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(lossyScale, p);
         public Vector3 InverseTransformPoint(Vector3 p)
@@ -436,8 +382,6 @@ namespace UnityEngine
             Vector3 s = lossyScale;
             return new Vector3(Div(local.x, s.x), Div(local.y, s.y), Div(local.z, s.z));
         }
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
 
         internal virtual void CopyLocal(Transform from)
         {
@@ -472,7 +416,6 @@ namespace UnityEngine
         // Position of the pivot relative to the anchors' reference point in the parent's rect.
         public Vector2 anchoredPosition
         {
-            get => (Vector2)localPosition - AnchorReference();
             set
             {
                 Vector2 p = AnchorReference() + value;
@@ -507,8 +450,6 @@ namespace UnityEngine
         public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
         public static ScriptableObject CreateInstance(Type type)
         {
-            if (type == null || !typeof(ScriptableObject).IsAssignableFrom(type) || type.IsAbstract)
-                throw new ArgumentException("CreateInstance: " + type + " is not a concrete ScriptableObject type.");
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
             EngineLoop.assets.Add(so);
             Messages.Send(so, "Awake");
@@ -583,44 +524,31 @@ namespace UnityEngine
         }
     }
 
-    // Instantiate: copies a hierarchy (or a ScriptableObject), remapping references inside the copy to the copy.
+    // Instantiate: copies a hierarchy, remapping references inside the copy to the copy.
     internal static class Cloner
     {
         internal static Object Instantiate(Object original, Transform parent, bool posed, Vector3 position, Quaternion rotation, bool worldSpace)
         {
             if (!original) throw new ArgumentException("The Object you want to instantiate is null.");
             var map = new Dictionary<Object, Object>();
-            if (original is GameObject || original is Component)
-            {
-                GameObject source = original as GameObject ?? ((Component)original).gameObject;
-                var pairs = new List<(GameObject, GameObject)>();
-                GameObject copy = CreateCopy(source, map, pairs);
-                copy.name = source.name + "(Clone)";
-                foreach ((GameObject from, GameObject to) in pairs)
-                    for (int i = 1; i < from.components.Count; i++) CopyComponent(from.components[i], to.components[i], map);
-                foreach (var (_, to) in pairs)
-                    foreach (Component c in to.components) c.AfterClone();
+            var source = (GameObject)original;
+            var pairs = new List<(GameObject, GameObject)>();
+            GameObject copy = CreateCopy(source, map, pairs);
+            copy.name = source.name + "(Clone)";
+            foreach ((GameObject from, GameObject to) in pairs)
+                for (int i = 1; i < from.components.Count; i++) CopyComponent(from.components[i], to.components[i], map);
+            foreach (var (_, to) in pairs)
+                foreach (Component c in to.components) c.AfterClone();
 
-                // Place the root, then let the copies wake up if they are in the live scene.
-                var before = Activation.Snapshot(copy);
-                for (int i = 0; i < before.Count; i++) before[i] = (before[i].Item1, false);
-                Transform t = copy.transform;
-                if (parent != null) { t.parentTf = parent; parent.children.Add(t); }
-                if (posed) { t.position = position; t.rotation = rotation; }
-                else if (parent == null || worldSpace) { t.position = source.transform.position; t.rotation = source.transform.rotation; }
-                Activation.Apply(before);
-                return map[original];
-            }
-            var clone = (Object)Activator.CreateInstance(original.GetType(), true);
-            CopyFields(original, clone, map);
-            clone.name = original.name + "(Clone)";
-            if (clone is ScriptableObject so)
-            {
-                EngineLoop.assets.Add(so);
-                Messages.Send(so, "Awake");
-                Messages.Send(so, "OnEnable");
-            }
-            return clone;
+            // Place the root, then let the copies wake up if they are in the live scene.
+            var before = Activation.Snapshot(copy);
+            for (int i = 0; i < before.Count; i++) before[i] = (before[i].Item1, false);
+            Transform t = copy.transform;
+            if (parent != null) { t.parentTf = parent; parent.children.Add(t); }
+            if (posed) { t.position = position; t.rotation = rotation; }
+            else if (parent == null || worldSpace) { t.position = source.transform.position; t.rotation = source.transform.rotation; }
+            Activation.Apply(before);
+            return copy;
         }
 
         static GameObject CreateCopy(GameObject from, Dictionary<Object, Object> map, List<(GameObject, GameObject)> pairs)
@@ -653,16 +581,14 @@ namespace UnityEngine
         }
 
         // Every instance field declared below the engine's base classes, public or private.
-        static void CopyFields(object from, object to, Dictionary<Object, Object> map)
+        static void CopyFields(Component from, Component to, Dictionary<Object, Object> map)
         {
-            for (Type t = from.GetType(); t != null && !IsEngineBase(t); t = t.BaseType)
+            for (Type t = from.GetType(); !IsEngineBase(t); t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     f.SetValue(to, CopyValue(f.GetValue(from), map));
         }
 
-        static bool IsEngineBase(Type t)
-            => t == typeof(object) || t == typeof(Object) || t == typeof(Component) || t == typeof(Behaviour) || t == typeof(MonoBehaviour)
-            || t == typeof(Transform) || t == typeof(RectTransform) || t == typeof(ScriptableObject);
+        static bool IsEngineBase(Type t) => t == typeof(Component) || t == typeof(Behaviour) || t == typeof(MonoBehaviour);
 
         internal static object CopyValue(object value, Dictionary<Object, Object> map)
         {
@@ -691,14 +617,6 @@ namespace UnityEngine
         // A listener bound to an object of the copied hierarchy (directly, or captured by a lambda) is re-bound to its copy.
         internal static Delegate Remap(Delegate d, Dictionary<Object, Object> map)
         {
-            if (d == null) return null;
-            Delegate[] list = d.GetInvocationList();
-            if (list.Length > 1)
-            {
-                Delegate combined = null;
-                foreach (Delegate one in list) combined = Delegate.Combine(combined, Remap(one, map));
-                return combined;
-            }
             object target = d.Target, newTarget = target;
             if (target is Object o && map.TryGetValue(o, out Object mapped)) newTarget = mapped;
             else if (target != null && target.GetType().IsDefined(typeof(CompilerGeneratedAttribute), false)) newTarget = RemapClosure(target, map);

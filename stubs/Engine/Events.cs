@@ -7,7 +7,7 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
 
-    public enum UnityEventCallState { Off = 0, EditorAndRuntime = 1, RuntimeOnly = 2 }
+    public enum UnityEventCallState { Off = 0, RuntimeOnly = 2 }
 
     public abstract class UnityEventBase
     {
@@ -21,17 +21,13 @@ namespace UnityEngine.Events
         List<Delegate> runtime = new List<Delegate>();
 
         public int GetPersistentEventCount() => persistent.Count;
-        public UnityEventCallState GetPersistentListenerState(int index) => persistent[index].state;
         public void SetPersistentListenerState(int index, UnityEventCallState state) { persistent[index].state = state; }
-        public Object GetPersistentTarget(int index) => persistent[index].call.Target as Object;
-        public string GetPersistentMethodName(int index) => persistent[index].call.Method.Name;
 
         // Only the runtime listeners; persistent ones stay, as in the engine.
         public void RemoveAllListeners() { runtime.Clear(); }
 
         protected void AddPersistent(Delegate call) { if (call != null) persistent.Add(new PersistentCall { call = call }); }
         protected void AddRuntime(Delegate call) { if (call != null) runtime.Add(call); }
-        protected void RemoveRuntime(Delegate call) { runtime.Remove(call); }
 
         // Persistent listeners that aren't Off, then the runtime ones, in the order they were added.
         protected List<Delegate> Calls()
@@ -56,9 +52,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => AddRuntime(call);
-        public void RemoveListener(UnityAction call) => RemoveRuntime(call);
-        // Stand-in only: a listener stored with the event, as one set up on a prefab.
-        public void AddPersistentListener(UnityAction call) => AddPersistent(call);
 
         public void Invoke()
         {
@@ -69,7 +62,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => AddRuntime(call);
-        public void RemoveListener(UnityAction<T0> call) => RemoveRuntime(call);
         // Stand-in only: a listener stored with the event, as one set up on a prefab.
         public void AddPersistentListener(UnityAction<T0> call) => AddPersistent(call);
 

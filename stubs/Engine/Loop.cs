@@ -11,16 +11,12 @@ namespace UnityEngine
         internal static readonly List<GameObject> objects = new List<GameObject>();
         internal static readonly List<ScriptableObject> assets = new List<ScriptableObject>();
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
-        static readonly List<(double due, Object obj)> laterDestroys = new List<(double, Object)>();
         const double Eps = 1e-6;
 
         // One frame: time moves on, pending Start, FixedUpdate, Update, coroutines, animators, LateUpdate.
         public static void Frame()
         {
             Time.Step();
-
-            foreach (var (due, obj) in laterDestroys.ToArray())
-                if (Time.now >= due - Eps) { laterDestroys.Remove((due, obj)); Object.Destroy(obj); }
 
             foreach (MonoBehaviour mb in Behaviours())
             {
@@ -56,13 +52,13 @@ namespace UnityEngine
             Call("LateUpdate");
         }
 
-        // Runs frames until that much game time has passed (real time while the game is paused).
+        // Runs frames until that much game time has passed.
         public static void Run(float seconds)
         {
-            double scaledStart = Time.now, unscaledStart = Time.unscaledNow;
+            double scaledStart = Time.now;
             while (true)
             {
-                double passed = Time.timeScale > 0f ? Time.now - scaledStart : Time.unscaledNow - unscaledStart;
+                double passed = Time.now - scaledStart;
                 if (passed >= seconds - Eps) break;
                 Frame();
             }
@@ -107,8 +103,6 @@ namespace UnityEngine
             return found;
         }
 
-        internal static void DestroyLater(Object obj, float seconds) { laterDestroys.Add((Time.now + seconds, obj)); }
-
         internal static void StopCoroutines(MonoBehaviour owner)
         {
             foreach (Coroutine co in coroutines) if (co.owner == owner) co.done = true;
@@ -117,30 +111,24 @@ namespace UnityEngine
 
     public static class Time
     {
-        internal static double now, unscaledNow, fixedAccumulator, step = 0.02;
+        internal static double now, fixedAccumulator, step = 0.02;
         internal static bool inFixedStep;
         static float frameDelta = 0.02f;
 
         public static float time => (float)now;
-        public static float unscaledTime => (float)unscaledNow;
-        public static float realtimeSinceStartup => (float)unscaledNow;
+        public static float unscaledTime => (float)now;
         public static float deltaTime => inFixedStep ? fixedDeltaTime : frameDelta;
-        public static float unscaledDeltaTime { get; private set; } = 0.02f;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float timeScale { get; set; } = 1f;
+        public static float fixedDeltaTime { get; } = 0.02f;
         public static int frameCount { get; private set; }
 
-        // A frame lasts one fixed step of real time; game time moves by that, scaled.
+        // A frame lasts one fixed step; nothing scales time, so game time and real time move together.
         internal static void Step()
         {
             step = Math.Round(fixedDeltaTime, 6);
-            double scaled = step * Math.Max(0f, timeScale);
             frameCount++;
-            unscaledNow += step;
-            now += scaled;
-            fixedAccumulator += scaled;
-            unscaledDeltaTime = (float)step;
-            frameDelta = (float)scaled;
+            now += step;
+            fixedAccumulator += step;
+            frameDelta = (float)step;
         }
     }
 
@@ -155,56 +143,30 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal readonly MonoBehaviour owner;
-        readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
+        readonly IEnumerator routine;
         internal bool done;
         double resumeAt = double.NegativeInfinity;
         int resumeFrame;
-        Coroutine waitFor;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             this.owner = owner;
-            stack.Push(routine);
+            this.routine = routine;
         }
 
         internal bool OwnerRunning => !owner.destroyed && owner.go != null && owner.go.live;
 
-        internal bool Ready
-            => waitFor != null ? waitFor.done
-            : Time.frameCount >= resumeFrame && Time.now >= resumeAt - 1e-6;
+        internal bool Ready => Time.frameCount >= resumeFrame && Time.now >= resumeAt - 1e-6;
 
-        // Runs until the routine yields something to wait for, or ends.
+        // Runs the routine to its next yield (WaitForSeconds waits that long in game time, anything else a frame), or its end.
         internal void Advance()
         {
-            waitFor = null;
-            resumeAt = double.NegativeInfinity;
-            resumeFrame = 0;
-            while (!done)
-            {
-                if (stack.Count == 0) { done = true; return; }
-                IEnumerator top = stack.Peek();
-                bool more;
-                try { more = top.MoveNext(); }
-                catch (Exception e) { Debug.LogException(e); done = true; return; }
-                if (!more) { stack.Pop(); continue; }
-                switch (top.Current)
-                {
-                    case WaitForSeconds w:
-                        resumeAt = Time.now + w.seconds;
-                        resumeFrame = Time.frameCount + 1;
-                        return;
-                    case IEnumerator nested:
-                        stack.Push(nested);
-                        continue;
-                    case Coroutine other when other != this:
-                        if (other.done) continue;
-                        waitFor = other;
-                        return;
-                    default:
-                        resumeFrame = Time.frameCount + 1;
-                        return;
-                }
-            }
+            bool more;
+            try { more = routine.MoveNext(); }
+            catch (Exception e) { Debug.LogException(e); done = true; return; }
+            if (!more) { done = true; return; }
+            resumeAt = routine.Current is WaitForSeconds w ? Time.now + w.seconds : double.NegativeInfinity;
+            resumeFrame = Time.frameCount + 1;
         }
     }
 
@@ -218,27 +180,15 @@ namespace UnityEngine
         public static int Range(int minInclusive, int maxExclusive) => maxExclusive > minInclusive ? rng.Next(minInclusive, maxExclusive) : minInclusive;
     }
 
-    public enum LogType { Error, Assert, Warning, Log, Exception }
-
-    public static class Application
-    {
-        public delegate void LogCallback(string condition, string stackTrace, LogType type);
-        public static event LogCallback logMessageReceived;
-        public static bool isPlaying => true;
-
-        internal static void Log(LogType type, string text, string stackTrace)
-        {
-            Console.WriteLine("[Unity " + type + "] " + text);
-            logMessageReceived?.Invoke(text, stackTrace ?? string.Empty, type);
-        }
-    }
+    public enum LogType { Error, Warning, Log, Exception }
 
     public static class Debug
     {
-        public static void Log(object message) => Application.Log(LogType.Log, message?.ToString() ?? "Null", null);
-        public static void LogWarning(object message) => Application.Log(LogType.Warning, message?.ToString() ?? "Null", null);
-        public static void LogError(object message) => Application.Log(LogType.Error, message?.ToString() ?? "Null", null);
-        public static void LogException(Exception exception)
-            => Application.Log(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace);
+        public static void Log(object message) => Write(LogType.Log, message?.ToString() ?? "Null");
+        public static void LogWarning(object message) => Write(LogType.Warning, message?.ToString() ?? "Null");
+        public static void LogError(object message) => Write(LogType.Error, message?.ToString() ?? "Null");
+        public static void LogException(Exception exception) => Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message);
+
+        static void Write(LogType type, string text) => Console.WriteLine("[Unity " + type + "] " + text);
     }
 }

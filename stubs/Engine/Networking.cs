@@ -6,7 +6,7 @@ using System.Text;
 
 namespace UnityEngine.Networking
 {
-    public struct NetworkInstanceId : IEquatable<NetworkInstanceId>
+    public struct NetworkInstanceId
     {
         readonly uint value;
 
@@ -14,14 +14,11 @@ namespace UnityEngine.Networking
 
         public uint Value => value;
         public bool IsEmpty() => value == 0;
-        public static NetworkInstanceId Invalid => new NetworkInstanceId(uint.MaxValue);
 
         public static bool operator ==(NetworkInstanceId a, NetworkInstanceId b) => a.value == b.value;
         public static bool operator !=(NetworkInstanceId a, NetworkInstanceId b) => a.value != b.value;
-        public bool Equals(NetworkInstanceId other) => value == other.value;
-        public override bool Equals(object obj) => obj is NetworkInstanceId other && Equals(other);
+        public override bool Equals(object obj) => obj is NetworkInstanceId other && value == other.value;
         public override int GetHashCode() => (int)value;
-        public override string ToString() => value.ToString();
     }
 
     // Everything runs in one process: the host is also the only client.
@@ -33,7 +30,6 @@ namespace UnityEngine.Networking
         public static bool active { get; private set; }
 
         public static bool Listen(int serverPort) { active = true; return true; }
-        public static void Shutdown() { active = false; }
 
         // Gives the object's NetworkIdentity the next net id (from 1) and makes it findable by it.
         public static void Spawn(GameObject obj)
@@ -58,12 +54,6 @@ namespace UnityEngine.Networking
         }
     }
 
-    public class NetworkClient
-    {
-        // Stand-in: settable, for a test that plays a client connected to some other host.
-        public static bool active { get; set; }
-    }
-
     public static class ClientScene
     {
         public static GameObject FindLocalObject(NetworkInstanceId netId) => NetworkServer.FindLocalObject(netId);
@@ -74,8 +64,6 @@ namespace UnityEngine.Networking
         internal NetworkInstanceId id;
 
         public NetworkInstanceId netId => id;
-        public bool isServer => NetworkServer.active && !id.IsEmpty();
-        public bool isClient => (NetworkServer.active || NetworkClient.active) && !id.IsEmpty();
 
         internal override void AfterClone() { id = default; }
         internal override void OnEngineDestroy() { NetworkServer.Forget(this); }
@@ -85,8 +73,6 @@ namespace UnityEngine.Networking
     {
         NetworkIdentity identity => GetComponent<NetworkIdentity>();
         public NetworkInstanceId netId { get { var i = identity; return i ? i.netId : default; } }
-        public bool isServer { get { var i = identity; return i && i.isServer; } }
-        public bool isClient { get { var i = identity; return i && i.isClient; } }
     }
 
     // Little-endian bytes; strings as a ushort byte count and UTF-8 (null is written as empty).
@@ -95,7 +81,6 @@ namespace UnityEngine.Networking
         byte[] buffer = new byte[64];
         int position;
 
-        public int Position => position;
         public byte[] ToArray() { var copy = new byte[position]; Array.Copy(buffer, copy, position); return copy; }
 
         Span<byte> Take(int count)
@@ -107,17 +92,10 @@ namespace UnityEngine.Networking
         }
 
         public void Write(byte value) { Take(1)[0] = value; }
-        public void Write(sbyte value) { Take(1)[0] = (byte)value; }
         public void Write(bool value) { Take(1)[0] = value ? (byte)1 : (byte)0; }
-        public void Write(char value) { BinaryPrimitives.WriteUInt16LittleEndian(Take(2), value); }
-        public void Write(short value) { BinaryPrimitives.WriteInt16LittleEndian(Take(2), value); }
         public void Write(ushort value) { BinaryPrimitives.WriteUInt16LittleEndian(Take(2), value); }
         public void Write(int value) { BinaryPrimitives.WriteInt32LittleEndian(Take(4), value); }
         public void Write(uint value) { BinaryPrimitives.WriteUInt32LittleEndian(Take(4), value); }
-        public void Write(long value) { BinaryPrimitives.WriteInt64LittleEndian(Take(8), value); }
-        public void Write(ulong value) { BinaryPrimitives.WriteUInt64LittleEndian(Take(8), value); }
-        public void Write(float value) { BinaryPrimitives.WriteSingleLittleEndian(Take(4), value); }
-        public void Write(double value) { BinaryPrimitives.WriteDoubleLittleEndian(Take(8), value); }
 
         public void Write(string value)
         {
@@ -128,29 +106,6 @@ namespace UnityEngine.Networking
         }
 
         public void Write(NetworkInstanceId value) { Write(value.Value); }
-        public void Write(Vector2 value) { Write(value.x); Write(value.y); }
-        public void Write(Vector3 value) { Write(value.x); Write(value.y); Write(value.z); }
-        public void Write(Quaternion value) { Write(value.x); Write(value.y); Write(value.z); Write(value.w); }
-        public void Write(Color value) { Write(value.r); Write(value.g); Write(value.b); Write(value.a); }
-        public void Write(Color32 value) { Write(value.r); Write(value.g); Write(value.b); Write(value.a); }
-
-        // A networked object goes as its net id (0 when it has none).
-        public void Write(GameObject value)
-        {
-            NetworkIdentity identity = value ? value.GetComponent<NetworkIdentity>() : null;
-            Write(identity ? identity.netId : default);
-        }
-
-        public void Write(byte[] buffer, int count) { Write(buffer, 0, count); }
-        public void Write(byte[] buffer, int offset, int count) { new ReadOnlySpan<byte>(buffer, offset, count).CopyTo(Take(count)); }
-
-        public void WriteBytesFull(byte[] buffer)
-        {
-            int count = buffer?.Length ?? 0;
-            if (count > ushort.MaxValue) throw new IndexOutOfRangeException("NetworkWriter: byte array too long (" + count + ").");
-            Write((ushort)count);
-            if (count > 0) Write(buffer, 0, count);
-        }
     }
 
     public class NetworkReader
@@ -159,14 +114,10 @@ namespace UnityEngine.Networking
         int position;
 
         public NetworkReader(byte[] buffer) { this.buffer = buffer ?? Array.Empty<byte>(); }
-        public NetworkReader(NetworkWriter writer) : this(writer.ToArray()) { }
-
-        public int Position => position;
-        public int Length => buffer.Length;
 
         ReadOnlySpan<byte> Take(int count)
         {
-            if (count < 0 || position + count > buffer.Length)
+            if (position + count > buffer.Length)
                 throw new IndexOutOfRangeException("NetworkReader: reading " + count + " bytes at " + position + " is past the end (" + buffer.Length + ").");
             var span = new ReadOnlySpan<byte>(buffer, position, count);
             position += count;
@@ -174,17 +125,10 @@ namespace UnityEngine.Networking
         }
 
         public byte ReadByte() => Take(1)[0];
-        public sbyte ReadSByte() => (sbyte)Take(1)[0];
         public bool ReadBoolean() => Take(1)[0] != 0;
-        public char ReadChar() => (char)BinaryPrimitives.ReadUInt16LittleEndian(Take(2));
-        public short ReadInt16() => BinaryPrimitives.ReadInt16LittleEndian(Take(2));
         public ushort ReadUInt16() => BinaryPrimitives.ReadUInt16LittleEndian(Take(2));
         public int ReadInt32() => BinaryPrimitives.ReadInt32LittleEndian(Take(4));
         public uint ReadUInt32() => BinaryPrimitives.ReadUInt32LittleEndian(Take(4));
-        public long ReadInt64() => BinaryPrimitives.ReadInt64LittleEndian(Take(8));
-        public ulong ReadUInt64() => BinaryPrimitives.ReadUInt64LittleEndian(Take(8));
-        public float ReadSingle() => BinaryPrimitives.ReadSingleLittleEndian(Take(4));
-        public double ReadDouble() => BinaryPrimitives.ReadDoubleLittleEndian(Take(8));
 
         public string ReadString()
         {
@@ -193,14 +137,5 @@ namespace UnityEngine.Networking
         }
 
         public NetworkInstanceId ReadNetworkId() => new NetworkInstanceId(ReadUInt32());
-        public Vector2 ReadVector2() => new Vector2(ReadSingle(), ReadSingle());
-        public Vector3 ReadVector3() => new Vector3(ReadSingle(), ReadSingle(), ReadSingle());
-        public Quaternion ReadQuaternion() => new Quaternion(ReadSingle(), ReadSingle(), ReadSingle(), ReadSingle());
-        public Color ReadColor() => new Color(ReadSingle(), ReadSingle(), ReadSingle(), ReadSingle());
-        public Color32 ReadColor32() => new Color32(ReadByte(), ReadByte(), ReadByte(), ReadByte());
-        public GameObject ReadGameObject() => ClientScene.FindLocalObject(ReadNetworkId());
-
-        public byte[] ReadBytes(int count) => Take(count).ToArray();
-        public byte[] ReadBytesAndSize() => ReadBytes(ReadUInt16());
     }
 }

@@ -1,38 +1,31 @@
 // Stand-in for TextMeshPro (TMPro): text components laid out for real with a simple monospace layout, link spans, and vertex data.
 using System;
 using System.Collections.Generic;
-using System.Text;
 using UnityEngine;
 using UnityEngine.UI;
 
 namespace TMPro
 {
     [Flags]
-    public enum TMP_VertexDataUpdateFlags { None = 0, Vertices = 1, Uv0 = 2, Uv2 = 4, Uv4 = 8, Colors32 = 16, All = 255 }
+    public enum TMP_VertexDataUpdateFlags { Vertices = 1 }
 
     public struct TMP_CharacterInfo
     {
         public char character;
-        public int index;
         public bool isVisible;
         public float pointSize;
-        public int lineNumber;
         public int materialReferenceIndex;
         public int vertexIndex;
         public float baseLine, ascender, descender;
-        public float origin, xAdvance;
         public Vector3 bottomLeft, topLeft, topRight, bottomRight;
     }
 
     public struct TMP_LinkInfo
     {
-        public TMP_Text textComponent;
-        public int linkIdFirstCharacterIndex, linkIdLength;
         public int linkTextfirstCharacterIndex, linkTextLength;
-        internal string id, linkText;
+        internal string id;
 
         public string GetLinkID() => id ?? string.Empty;
-        public string GetLinkText() => linkText ?? string.Empty;
     }
 
     public struct TMP_MeshInfo
@@ -43,14 +36,10 @@ namespace TMPro
 
     public class TMP_TextInfo
     {
-        public TMP_Text textComponent;
-        public int characterCount, spaceCount, linkCount, lineCount, materialCount = 1;
+        public int characterCount, linkCount;
         public TMP_CharacterInfo[] characterInfo = Array.Empty<TMP_CharacterInfo>();
         public TMP_LinkInfo[] linkInfo = Array.Empty<TMP_LinkInfo>();
         public TMP_MeshInfo[] meshInfo = { new TMP_MeshInfo { vertices = Array.Empty<Vector3>() } };
-
-        public TMP_TextInfo() { }
-        public TMP_TextInfo(TMP_Text textComponent) { this.textComponent = textComponent; }
     }
 
     public abstract class TMP_Text : Graphic
@@ -61,26 +50,21 @@ namespace TMPro
         string m_text = string.Empty;
         TMP_TextInfo m_textInfo;
         Bounds m_bounds;
-        string m_parsed = string.Empty;
 
         public virtual string text { get => m_text; set => m_text = value ?? string.Empty; }
         public float fontSize { get; set; } = 36f;
         public bool enableAutoSizing { get; set; }
-        public TMP_TextInfo textInfo => m_textInfo ??= new TMP_TextInfo(this);
+        public TMP_TextInfo textInfo => m_textInfo ??= new TMP_TextInfo();
         public Bounds textBounds => m_bounds;
 
         // Stand-in only: the vertices last pushed with UpdateVertexData (a copy), i.e. what was drawn.
         public Vector3[] DisplayedVertices { get; private set; }
 
-        public string GetParsedText() => m_parsed;
-
         // Lays the text out again from scratch: tags hidden, links recorded, four vertices per visible character.
         public void ForceMeshUpdate(bool ignoreActiveState = false, bool forceTextReparsing = false) { Layout(); }
 
-        public void UpdateVertexData() => UpdateVertexData(TMP_VertexDataUpdateFlags.All);
         public void UpdateVertexData(TMP_VertexDataUpdateFlags flags)
         {
-            if ((flags & TMP_VertexDataUpdateFlags.Vertices) == 0) return;
             TMP_MeshInfo mesh = textInfo.meshInfo[0];
             var shown = new Vector3[mesh.vertexCount];
             Array.Copy(mesh.vertices, shown, mesh.vertexCount);
@@ -94,13 +78,11 @@ namespace TMPro
             RectTransform rt = rectTransform;
             Rect area = rt != null ? rt.rect : new Rect(0f, 0f, 0f, 0f);
             float left = area.xMin, x = left, baseline = area.yMax - size * Ascent;
-            int line = 0;
 
             var chars = new List<TMP_CharacterInfo>();
             var links = new List<TMP_LinkInfo>();
             var verts = new List<Vector3>();
-            var parsed = new StringBuilder();
-            int openLink = -1, spaces = 0;
+            int openLink = -1;
 
             for (int i = 0; i < src.Length; i++)
             {
@@ -111,7 +93,7 @@ namespace TMPro
                     string lower = tag.ToLowerInvariant();
                     if (lower.StartsWith("link=") || lower == "link")
                     {
-                        if (openLink >= 0) CloseLink(links, openLink, chars.Count, parsed);
+                        if (openLink >= 0) CloseLink(links, openLink, chars.Count);
                         int idStart = i + 1 + 4, idLength = 0;
                         if (tag.Length > 4)
                         {
@@ -121,9 +103,6 @@ namespace TMPro
                         }
                         links.Add(new TMP_LinkInfo
                         {
-                            textComponent = this,
-                            linkIdFirstCharacterIndex = idStart,
-                            linkIdLength = idLength,
                             linkTextfirstCharacterIndex = chars.Count,
                             id = src.Substring(idStart, idLength),
                         });
@@ -131,36 +110,25 @@ namespace TMPro
                     }
                     else if (lower == "/link")
                     {
-                        if (openLink >= 0) CloseLink(links, openLink, chars.Count, parsed);
+                        if (openLink >= 0) CloseLink(links, openLink, chars.Count);
                         openLink = -1;
-                    }
-                    else if (lower == "br")
-                    {
-                        line++;
-                        x = left;
-                        baseline -= size * LineHeight;
                     }
                     i = end;
                     continue;
                 }
 
                 bool visible = !char.IsWhiteSpace(c) && !char.IsControl(c);
-                if (char.IsWhiteSpace(c)) spaces++;
                 float w = c == '\n' ? 0f : size * Advance;
                 var info = new TMP_CharacterInfo
                 {
                     character = c,
-                    index = i,
                     isVisible = visible,
                     pointSize = size,
-                    lineNumber = line,
                     materialReferenceIndex = 0,
                     vertexIndex = verts.Count,
                     baseLine = baseline,
                     ascender = baseline + size * Ascent,
                     descender = baseline - size * Descent,
-                    origin = x,
-                    xAdvance = x + w,
                 };
                 info.bottomLeft = new Vector3(x, info.descender, 0f);
                 info.topLeft = new Vector3(x, info.ascender, 0f);
@@ -174,27 +142,22 @@ namespace TMPro
                     verts.Add(info.bottomRight);
                 }
                 chars.Add(info);
-                parsed.Append(c);
 
                 if (c == '\n')
                 {
-                    line++;
                     x = left;
                     baseline -= size * LineHeight;
                 }
                 else x += w;
             }
-            if (openLink >= 0) CloseLink(links, openLink, chars.Count, parsed);
+            if (openLink >= 0) CloseLink(links, openLink, chars.Count);
 
             TMP_TextInfo ti = textInfo;
             ti.characterCount = chars.Count;
             ti.characterInfo = chars.ToArray();
             ti.linkCount = links.Count;
             ti.linkInfo = links.ToArray();
-            ti.spaceCount = spaces;
-            ti.lineCount = chars.Count > 0 ? line + 1 : 0;
             ti.meshInfo = new[] { new TMP_MeshInfo { vertices = verts.ToArray(), vertexCount = verts.Count } };
-            m_parsed = parsed.ToString();
 
             if (verts.Count == 0)
             {
@@ -218,11 +181,10 @@ namespace TMPro
             return null;
         }
 
-        static void CloseLink(List<TMP_LinkInfo> links, int index, int characterCount, StringBuilder parsed)
+        static void CloseLink(List<TMP_LinkInfo> links, int index, int characterCount)
         {
             TMP_LinkInfo link = links[index];
             link.linkTextLength = characterCount - link.linkTextfirstCharacterIndex;
-            link.linkText = parsed.ToString(link.linkTextfirstCharacterIndex, link.linkTextLength);
             links[index] = link;
         }
 
@@ -230,7 +192,6 @@ namespace TMPro
         {
             m_textInfo = null;
             m_bounds = default;
-            m_parsed = string.Empty;
             DisplayedVertices = null;
         }
     }

@@ -10,7 +10,7 @@ namespace RoR2
     public enum ItemIndex { None = -1 }
     public enum EquipmentIndex { None = -1 }
     public enum BodyIndex { None = -1 }
-    public enum ItemTier { Tier1, Tier2, Tier3, Lunar, Boss, NoTier, VoidTier1, VoidTier2, VoidTier3, VoidBoss, HexTier }
+    public enum ItemTier { Tier1, Tier2, Tier3, Lunar, Boss, NoTier, VoidTier1, VoidTier3, VoidBoss, HexTier }
 
     public class ItemDef : ScriptableObject
     {
@@ -39,7 +39,6 @@ namespace RoR2
         static readonly List<ItemDef> defs = new List<ItemDef>();
         static readonly Dictionary<ItemRelationshipType, ItemDef.Pair[]> pairs = new Dictionary<ItemRelationshipType, ItemDef.Pair[]>();
         public static IEnumerable<ItemDef> allItemDefs => defs;
-        public static int itemCount => defs.Count;
 
         internal static void Set(IEnumerable<ItemDef> items, Dictionary<ItemRelationshipType, ItemDef.Pair[]> relationships)
         {

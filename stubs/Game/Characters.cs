@@ -16,7 +16,6 @@ namespace RoR2
         public PlayerCharacterMasterController playerCharacterMasterController => GetComponent<PlayerCharacterMasterController>();
         internal CharacterBody body;
         public GameObject bodyPrefab;
-        public uint money;
         bool reviving;
         public CharacterBody GetBody() => body ? body : null;
 
@@ -164,41 +163,31 @@ namespace RoR2
         }
     }
 
-    public enum DamageType : uint { Generic = 0, VoidDeath = 1u << 16, BypassArmor = 2 }
+    public enum DamageType : uint { Generic = 0, VoidDeath = 1u << 16 }
     public enum DamageTypeExtended : uint { Generic = 0 }
     public enum DamageSource : uint { NoneSpecified = 0 }
 
+    // Nothing reads a damage's type back, so the combo carries nothing.
     public struct DamageTypeCombo
     {
-        public DamageType damageType;
-        public DamageTypeExtended damageTypeExtended;
-        public DamageSource damageSource;
-        public DamageTypeCombo(DamageType type, DamageTypeExtended extended, DamageSource source)
-        {
-            damageType = type; damageTypeExtended = extended; damageSource = source;
-        }
+        public DamageTypeCombo(DamageType type, DamageTypeExtended extended, DamageSource source) { }
         public static implicit operator DamageTypeCombo(DamageType t) => new DamageTypeCombo(t, DamageTypeExtended.Generic, DamageSource.NoneSpecified);
     }
 
     public class DamageInfo
     {
-        public GameObject attacker, inflictor;
+        public GameObject attacker;
         public float damage;
         public float procCoefficient = 1f;
-        public Vector3 position;
-        public DamageTypeCombo damageType;
     }
 
     public class DamageReport
     {
-        public DamageInfo damageInfo;
-        public CharacterBody victimBody, attackerBody;
+        public CharacterBody victimBody;
         public CharacterMaster victimMaster => victimBody ? victimBody.master : null;
         public DamageReport(DamageInfo info, HealthComponent victim)
         {
-            damageInfo = info;
             victimBody = victim ? victim.body : null;
-            attackerBody = info.attacker ? info.attacker.GetComponent<CharacterBody>() : null;
         }
     }
 
@@ -212,13 +201,11 @@ namespace RoR2
 
         public float Networkhealth
         {
-            get { return health; }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set { health = value; }
         }
         public float Networkshield
         {
-            get { return shield; }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set { shield = value; }
         }
@@ -238,10 +225,7 @@ namespace RoR2
             var attacker = info.attacker ? info.attacker.GetComponent<CharacterBody>() : null;
             int lenses = attacker && attacker.inventory ? attacker.inventory.GetItemCountEffective(DLC1Content.Items.CritGlassesVoid) : 0;
             if (lenses > 0 && body && !body.isBoss && Util.CheckRoll(0.5f * lenses * info.procCoefficient, attacker.master))
-            {
                 damage = health + shield;
-                info.damageType = DamageType.VoidDeath;
-            }
             float fromShield = Mathf.Min(shield, damage);
             Networkshield = shield - fromShield;
             Networkhealth = health - (damage - fromShield);
@@ -253,7 +237,7 @@ namespace RoR2
         {
             if (!NetworkServer.active || !alive) return;
             Networkhealth = 0f;
-            if (!alive) OnDeath(new DamageInfo { attacker = killerOverride, inflictor = inflictorOverride, damage = fullHealth, damageType = damageType });
+            if (!alive) OnDeath(new DamageInfo { attacker = killerOverride, damage = fullHealth });
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -289,11 +273,8 @@ namespace RoR2
             }
         }
 
-        public static event Action<DamageReport> onCharacterDeathGlobal;
-
         public void OnCharacterDeath(DamageReport report)
         {
-            onCharacterDeathGlobal?.Invoke(report);
             var master = report.victimMaster;
             var pc = master ? master.playerCharacterMasterController : null;
             if (pc && pc.networkUser) OnPlayerCharacterDeath(report, pc.networkUser);
@@ -317,11 +298,6 @@ namespace RoR2
         string GetContextString(Interactor activator);
         Interactability GetInteractability(Interactor activator);
         void OnInteractionBegin(Interactor activator);
-        bool ShouldIgnoreSpherecastForInteractibility(Interactor activator);
-        bool ShouldShowOnScanner();
-        bool ShouldProximityHighlight();
-        int GetInteractablePriority(Interactor activator);
-        bool ShouldSpawnLesserInteractionRewards(Interactor activator);
     }
 
     public class Interactor : NetworkBehaviour
@@ -397,7 +373,7 @@ namespace RoR2
 
     public static class CharacterMasterNotificationQueue
     {
-        public enum TransformationType { Default, ContagiousVoid, CloverVoid }
+        public enum TransformationType { Default }
         // Every transform notification sent: the master and what turned into what.
         public static readonly List<string> sent = new List<string>();
 

@@ -20,7 +20,6 @@ namespace RoR2.ContentManagement
 
     public class ContentPack
     {
-        public string identifier;
         public readonly NamedAssetCollection<ItemDef> itemDefs = new NamedAssetCollection<ItemDef>();
         public readonly NamedAssetCollection<EquipmentDef> equipmentDefs = new NamedAssetCollection<EquipmentDef>();
         public readonly NamedAssetCollection<UnlockableDef> unlockableDefs = new NamedAssetCollection<UnlockableDef>();
@@ -35,8 +34,7 @@ namespace RoR2.ContentManagement
 
     public class ProgressArgs
     {
-        public float progress;
-        public void ReportProgress(float value) { progress = value; }
+        public void ReportProgress(float value) { }
     }
     public class LoadStaticContentAsyncArgs : ProgressArgs { }
     public class GetContentPackAsyncArgs : ProgressArgs { public ContentPack output = new ContentPack(); }
@@ -44,7 +42,6 @@ namespace RoR2.ContentManagement
 
     public interface IContentPackProvider
     {
-        string identifier { get; }
         IEnumerator LoadStaticContentAsync(LoadStaticContentAsyncArgs args);
         IEnumerator GenerateContentPackAsync(GetContentPackAsyncArgs args);
         IEnumerator FinalizeAsync(FinalizeAsyncArgs args);
@@ -67,7 +64,6 @@ namespace RoR2.ContentManagement
                 var args = new GetContentPackAsyncArgs();
                 Drain(p.GenerateContentPackAsync(args));
                 Drain(p.FinalizeAsync(new FinalizeAsyncArgs()));
-                args.output.identifier = p.identifier;
                 packs.Add(args.output);
             }
             return packs;
@@ -75,8 +71,7 @@ namespace RoR2.ContentManagement
 
         static void Drain(IEnumerator e)
         {
-            while (e != null && e.MoveNext())
-                if (e.Current is IEnumerator inner) Drain(inner);
+            while (e.MoveNext()) { }
         }
     }
 }

@@ -9,10 +9,10 @@ namespace RoR2
 {
     public class Indicator
     {
-        public GameObject owner, visualizerPrefab;
+        public GameObject visualizerPrefab;
         public Transform targetTransform;
         public bool active;
-        public Indicator(GameObject owner, GameObject visualizerPrefab) { this.owner = owner; this.visualizerPrefab = visualizerPrefab; }
+        public Indicator(GameObject owner, GameObject visualizerPrefab) { this.visualizerPrefab = visualizerPrefab; }
     }
 
     public class EquipmentSlot : NetworkBehaviour
@@ -20,11 +20,9 @@ namespace RoR2
         private struct UserTargetInfo
         {
             public HurtBox hurtBox;
-            public GameObject rootObject;
             public UserTargetInfo(HurtBox source)
             {
                 hurtBox = source;
-                rootObject = source && source.healthComponent ? source.healthComponent.gameObject : null;
             }
         }
 

@@ -5,11 +5,9 @@ using System.Collections.Generic;
 using System.Linq;
 using EntityStates.NewtMonster;
 using RoR2.UI;
-using TMPro;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.Networking;
-using UnityEngine.UI;
 
 namespace RoR2
 {

@@ -239,7 +239,7 @@ namespace RoR2
         }
     }
 
-    public enum CostTypeIndex { None, Money, LunarCoin, WhiteItem, GreenItem }
+    public enum CostTypeIndex { None, LunarCoin, WhiteItem, GreenItem }
 
     public class PurchaseInteraction : NetworkBehaviour, IInteractable
     {
@@ -258,7 +258,6 @@ namespace RoR2
             if (!master) return false;
             switch (costType)
             {
-                case CostTypeIndex.Money: return master.money >= cost;
                 case CostTypeIndex.LunarCoin:
                     var user = master.playerCharacterMasterController ? master.playerCharacterMasterController.networkUser : null;
                     return user && user.lunarCoins >= cost;
@@ -274,7 +273,6 @@ namespace RoR2
         {
             switch (costType)
             {
-                case CostTypeIndex.Money: master.money -= (uint)cost; break;
                 case CostTypeIndex.LunarCoin: master.playerCharacterMasterController.networkUser.lunarCoins -= (uint)cost; break;
                 case CostTypeIndex.WhiteItem:
                 case CostTypeIndex.GreenItem:
@@ -302,19 +300,12 @@ namespace RoR2
             PayCost(activator.GetComponent<CharacterBody>().master);
             onPurchase.Invoke(activator);
         }
-
-        public bool ShouldIgnoreSpherecastForInteractibility(Interactor activator) => false;
-        public bool ShouldShowOnScanner() => true;
-        public bool ShouldProximityHighlight() => true;
-        public int GetInteractablePriority(Interactor activator) => 0;
-        public bool ShouldSpawnLesserInteractionRewards(Interactor activator) => false;
     }
 
     // A thrown pickup; it lands after a moment and waits to be picked up.
     public class PickupDropletController : NetworkBehaviour
     {
         public UniquePickup pickup;
-        public Vector3 velocity;
 
         public static void CreatePickupDroplet(UniquePickup pickup, Vector3 position, Vector3 velocity)
         {
@@ -322,7 +313,6 @@ namespace RoR2
             go.transform.position = position;
             var d = go.AddComponent<PickupDropletController>();
             d.pickup = pickup;
-            d.velocity = velocity;
             NetworkServer.Spawn(go);
         }
 

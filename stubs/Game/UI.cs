@@ -128,11 +128,6 @@ namespace RoR2
 
         public string GetContextString(Interactor activator) => contextString;
         public Interactability GetInteractability(Interactor activator) => Interactability.Available;
-        public bool ShouldIgnoreSpherecastForInteractibility(Interactor activator) => false;
-        public bool ShouldShowOnScanner() => false;
-        public bool ShouldProximityHighlight() => true;
-        public int GetInteractablePriority(Interactor activator) => 0;
-        public bool ShouldSpawnLesserInteractionRewards(Interactor activator) => false;
     }
 
     // The command cube and its menu, as the game ships them.
@@ -212,12 +207,11 @@ namespace RoR2.UI
     public class TooltipProvider : MonoBehaviour
     {
         public string titleToken, bodyToken, overrideTitleText, overrideBodyText;
-        public Color titleColor, bodyColor;
 
         public void SetContent(TooltipContent content)
         {
-            titleToken = content.titleToken; overrideTitleText = content.overrideTitleText; titleColor = content.titleColor;
-            bodyToken = content.bodyToken; overrideBodyText = content.overrideBodyText; bodyColor = content.bodyColor;
+            titleToken = content.titleToken; overrideTitleText = content.overrideTitleText;
+            bodyToken = content.bodyToken; overrideBodyText = content.overrideBodyText;
         }
 
         // The text a player reads when hovering.
@@ -376,7 +370,6 @@ namespace RoR2.UI.LogBook
 {
     public class Entry
     {
-        public string nameToken;
         public object extraData;
     }
 
@@ -385,7 +378,7 @@ namespace RoR2.UI.LogBook
         // The logbook's pickup page as the viewer hovers each of its entries: one tooltip per pickup.
         public static Dictionary<PickupIndex, TooltipContent> OpenPickupPage(UserProfile viewer)
             => PickupCatalog.allPickups.ToDictionary(p => p.pickupIndex,
-                p => GetPickupTooltipContent(new Entry { nameToken = p.nameToken, extraData = p.pickupIndex }, viewer));
+                p => GetPickupTooltipContent(new Entry { extraData = p.pickupIndex }, viewer));
 
         // A pickup's tooltip: how to unlock it while the viewer hasn't, what unlocked it once they have.
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -81,7 +81,6 @@ namespace RoR2
             user.currentNetworkUser = this;
             unlockables = user.userProfile.Unlocked.ToList();
         }
-        internal bool HasUnlockable(UnlockableDef def) => unlockables.Contains(def);
         // The server learns of the unlock; the run makes what it gates available at once.
         internal void ServerHandleUnlock(UnlockableDef def)
         {
@@ -102,17 +101,12 @@ namespace RoR2
     [AttributeUsage(AttributeTargets.Class)]
     public class RegisterAchievementAttribute : Attribute
     {
-        public readonly string identifier, unlockableRewardIdentifier, prerequisiteAchievementIdentifier;
-        public readonly uint lunarCoinReward;
-        public readonly Type serverTrackerType;
+        public readonly string identifier, unlockableRewardIdentifier;
         public RegisterAchievementAttribute(string identifier, string unlockableRewardIdentifier,
             string prerequisiteAchievementIdentifier, uint lunarCoinReward, Type serverTrackerType = null)
         {
             this.identifier = identifier;
             this.unlockableRewardIdentifier = unlockableRewardIdentifier;
-            this.prerequisiteAchievementIdentifier = prerequisiteAchievementIdentifier;
-            this.lunarCoinReward = lunarCoinReward;
-            this.serverTrackerType = serverTrackerType;
         }
     }
 
@@ -161,7 +155,6 @@ namespace RoR2.Achievements
     {
         public LocalUser localUser;
         public AchievementDef achievementDef;
-        public UserProfile userProfile => localUser?.userProfile;
 
         public virtual void OnInstall() { }
         public virtual void OnUninstall() { }

@@ -24,7 +24,7 @@ namespace EnemiesReturns
             TradableRock = ModItems.Item("TradableRock", "ENEMIES_RETURNS_JUDGEMENT_ITEM_TRADABLEROCK_NAME", ItemTier.NoTier);
             LunarFlower = ModItems.Item("LunarFlower", "ENEMIES_RETURNS_JUDGEMENT_ITEM_LUNARFLOWER_NAME", ItemTier.NoTier);
             VoidFlower = ModItems.Item("VoidFlower", "ENEMIES_RETURNS_JUDGEMENT_ITEM_VOIDFLOWER_NAME", ItemTier.NoTier);
-            ContentManager.collectContentPackProviders += add => add(new ItemPackProvider(GUID, TradableRock, LunarFlower, VoidFlower));
+            ContentManager.collectContentPackProviders += add => add(new ItemPackProvider(TradableRock, LunarFlower, VoidFlower));
             RoR2Application.onLoad += OnLoad;
             Stage.onServerStageBegin += OnServerStageBegin;
         }
@@ -76,12 +76,6 @@ namespace EnemiesReturns.Behaviors.Judgement
             PickupDropletController.CreatePickupDroplet(new UniquePickup(rock), transform.position + Vector3.up, Vector3.up * 15f);
             if (Run.instance) Run.instance.SetEventFlag(EnemiesReturnsPlugin.PileDroppedFlag);
         }
-
-        public bool ShouldIgnoreSpherecastForInteractibility(Interactor activator) => false;
-        public bool ShouldShowOnScanner() => available;
-        public bool ShouldProximityHighlight() => true;
-        public int GetInteractablePriority(Interactor activator) => 0;
-        public bool ShouldSpawnLesserInteractionRewards(Interactor activator) => false;
     }
 }
 
@@ -129,11 +123,5 @@ namespace EnemiesReturns.Behaviors.Judgement.Newt
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public string GetContextString(Interactor activator) => "Offer the stone";
-
-        public bool ShouldIgnoreSpherecastForInteractibility(Interactor activator) => false;
-        public bool ShouldShowOnScanner() => false;
-        public bool ShouldProximityHighlight() => true;
-        public int GetInteractablePriority(Interactor activator) => 0;
-        public bool ShouldSpawnLesserInteractionRewards(Interactor activator) => false;
     }
 }

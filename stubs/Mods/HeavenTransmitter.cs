@@ -17,7 +17,7 @@ namespace DegenerateItems
         void Awake()
         {
             HeavenTransmitter = ModItems.Item(TransmitterName, TransmitterName, ItemTier.Tier2);
-            ContentManager.collectContentPackProviders += add => add(new ItemPackProvider(GUID, HeavenTransmitter));
+            ContentManager.collectContentPackProviders += add => add(new ItemPackProvider(HeavenTransmitter));
             RoR2Application.onLoad += () => Language.currentLanguage.SetStringByToken(TransmitterName, "Heaven Transmitter");
         }
     }

@@ -21,7 +21,7 @@ namespace LunarConstructor
         void Awake()
         {
             HexShard = ModItems.Item("LunarConstructorHexShard", "LUNARCONSTRUCTOR_HEXSHARD_NAME", ItemTier.HexTier);
-            ContentManager.collectContentPackProviders += add => add(new ItemPackProvider(GUID, HexShard));
+            ContentManager.collectContentPackProviders += add => add(new ItemPackProvider(HexShard));
             RoR2Application.onLoad += () => Language.currentLanguage.SetStringByToken(HexShard.nameToken, "Hexed Shard");
             Stage.onServerStageBegin += OnServerStageBegin;
         }

@@ -26,13 +26,10 @@ namespace OtherMods
     // A mod's content pack: just its items.
     internal class ItemPackProvider : IContentPackProvider
     {
-        readonly string id;
         readonly ItemDef[] items;
         readonly ContentPack pack = new ContentPack();
 
-        internal ItemPackProvider(string id, params ItemDef[] items) { this.id = id; this.items = items; }
-
-        public string identifier => id;
+        internal ItemPackProvider(params ItemDef[] items) { this.items = items; }
 
         public IEnumerator LoadStaticContentAsync(LoadStaticContentAsyncArgs args)
         {

@@ -12,8 +12,7 @@ namespace R2API.Networking
     [Flags]
     public enum NetworkDestination : byte
     {
-        Clients = 1,
-        Server = 2
+        Clients = 1
     }
 
     [BepInPlugin(NetworkingAPI.PluginGUID, NetworkingAPI.PluginName, NetworkingAPI.PluginVersion)]
@@ -31,30 +30,21 @@ namespace R2API.Networking
 
         private static readonly Dictionary<int, Type> messageTypes = new Dictionary<int, Type>();
 
-        // Registers the type under a stable hash of its full name. False when it was already registered,
-        // or (logged) when another type has the same hash.
+        // Registers the type under a stable hash of its full name. False when it was already registered.
         public static bool RegisterMessageType<TMessage>() where TMessage : INetMessage, new()
         {
-            var type = typeof(TMessage);
-            int hash = TypeHash(type);
-            Type known;
-            if (messageTypes.TryGetValue(hash, out known))
-            {
-                if (known != type)
-                    Log.LogError("Can't register " + type.FullName + ": its hash " + hash + " is taken by " + known.FullName + ".");
-                return false;
-            }
-            messageTypes[hash] = type;
+            int hash = TypeHash(typeof(TMessage));
+            if (messageTypes.ContainsKey(hash)) return false;
+            messageTypes[hash] = typeof(TMessage);
             return true;
         }
 
-        // Everything runs in one process: while a server runs or a client is connected, this process is both
-        // ends, so each destination in the flags receives the bytes once.
+        // Everything runs in one process: while the server runs, this process is also the only client and
+        // receives the bytes once.
         internal static void Send(INetMessage message, NetworkDestination destination)
         {
-            if (message == null) throw new ArgumentNullException(nameof(message));
             var type = message.GetType();
-            if (!NetworkServer.active && !NetworkClient.active)
+            if (!NetworkServer.active)
             {
                 Log.LogWarning(type.FullName + " not sent to " + destination + ": no server or client is running.");
                 return;
@@ -63,10 +53,7 @@ namespace R2API.Networking
             var writer = new NetworkWriter();
             writer.Write(TypeHash(type));
             message.Serialize(writer);
-            byte[] bytes = writer.ToArray();
-
-            if ((destination & NetworkDestination.Clients) != 0) Receive(bytes, type);
-            if ((destination & NetworkDestination.Server) != 0) Receive(bytes, type);
+            Receive(writer.ToArray(), type);
         }
 
         // The receiving side: the header picks the registered type, a new instance reads the rest and runs.
