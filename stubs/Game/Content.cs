@@ -137,7 +137,7 @@ namespace RoR2
             { "UNIDENTIFIED", "???" },
             { "PLAYER_DEATH_QUOTE_0", "{0} died." },
             { "PLAYER_DEATH_QUOTE_1", "{0} has fallen." },
-            { "PICKUP_PICKER_HEADER", "Choose an item" },
+            { "PICKUP_PICKER_CHOOSE_HEADER", "Choose an item" },
         };
 
         internal static readonly string[] Survivors =
