@@ -43,9 +43,9 @@ namespace RoR2
             RoR2Application.FireOnLoad();
         }
 
-        static GameObject Child(GameObject parent, string name)
+        internal static GameObject Child(GameObject parent, string name, params System.Type[] components)
         {
-            var go = new GameObject(name);
+            var go = new GameObject(name, components);
             go.transform.SetParent(parent.transform, false);
             return go;
         }

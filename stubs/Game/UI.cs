@@ -133,13 +133,6 @@ namespace RoR2
     // The command cube and its menu, as the game ships them.
     internal static class Picker
     {
-        static GameObject Child(GameObject parent, string name, params Type[] components)
-        {
-            var go = new GameObject(name, components);
-            go.transform.SetParent(parent.transform, false);
-            return go;
-        }
-
         internal static GameObject CommandCubePrefab()
         {
             var cube = new GameObject("CommandCube", typeof(NetworkIdentity));
@@ -148,10 +141,10 @@ namespace RoR2
             cube.AddComponent<Highlight>();
             cube.AddComponent<PingInfoProvider>();
             cube.AddComponent<NetworkUIPromptController>();
-            var glow = Child(cube, "Glow");
+            var glow = Game.Child(cube, "Glow");
             glow.AddComponent<Light>();
             glow.AddComponent<ParticleSystem>();
-            Child(glow, "Shell").AddComponent<MeshRenderer>();
+            Game.Child(glow, "Shell").AddComponent<MeshRenderer>();
             var picker = cube.AddComponent<PickupPickerController>();
             // The cube's own handlers: picking grants the chosen item to whoever holds the cube.
             picker.onPickupSelected.AddPersistentListener(value => Grant(picker, new PickupIndex(value)));
@@ -174,13 +167,13 @@ namespace RoR2
             var panel = new GameObject("PickupPickerPanel", typeof(RectTransform));
             var bg = panel.AddComponent<Image>();
             bg.color = new Color(0.25f, 0.25f, 0.25f, 0.9f);
-            var frame = Child(panel, "Frame", typeof(RectTransform)).AddComponent<Image>();
+            var frame = Game.Child(panel, "Frame", typeof(RectTransform)).AddComponent<Image>();
             frame.color = new Color(0.8f, 0.8f, 0.8f);
-            var heading = Child(panel, "Heading", typeof(RectTransform));
+            var heading = Game.Child(panel, "Heading", typeof(RectTransform));
             var text = heading.AddComponent<TextMeshProUGUI>();
             text.fontSize = 24f;
             heading.AddComponent<LanguageTextMeshController>().token = "PICKUP_PICKER_CHOOSE_HEADER";
-            var container = Child(panel, "Buttons", typeof(RectTransform));
+            var container = Game.Child(panel, "Buttons", typeof(RectTransform));
             var p = panel.AddComponent<PickupPickerPanel>();
             p.coloredImages = new[] { frame };
             p.darkColoredImages = new[] { bg };
@@ -189,7 +182,7 @@ namespace RoR2
             button.AddComponent<Image>().color = Color.white;
             button.AddComponent<MPButton>();
             button.AddComponent<TooltipProvider>();
-            Child(button, "Icon", typeof(RectTransform)).AddComponent<Image>();
+            Game.Child(button, "Icon", typeof(RectTransform)).AddComponent<Image>();
             p.buttonPrefab = button.MarkAsPrefab();
             return panel.MarkAsPrefab();
         }
