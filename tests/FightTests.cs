@@ -81,7 +81,8 @@ namespace NewtsBargain.Tests
             Assert.Equal(0, Said(NewtVoice.Kick));
         }
 
-        // With Brother's Promise (Enemies Returns): no quote; Newt keeps the promise once the player is back, or after 12 s.
+        // With Brother's Promise (Enemies Returns): no quote, the player is back a moment later (once, with Dio's Best
+        // Friend too), and Newt keeps the promise once they are; holding neither, the player stays dead.
         [Fact]
         public void BrothersPromiseSparesTheQuoteAndKicksAfterRevival() => World.Isolated(typeof(FightTests), nameof(PromiseScenario));
 
@@ -89,28 +90,34 @@ namespace NewtsBargain.Tests
         {
             World.Start(withMods: true);
             var promise = ItemCatalog.GetItemDef(ItemCatalog.FindItemIndex("LunarFlower"));
+            var dio = ItemCatalog.FindItemIndex("ExtraLife");
             UnityEngine.Random.InitState(8);
-            foreach (bool dio in new[] { true, false })
+            foreach (int held in new[] { 2, 1, 0 })
             {
                 Game.StartRun("CommandoBody");
                 Game.EnterStage("bazaar");
                 Game.Pass(3f);
                 var inv = Game.players[0].inventory;
                 inv.GiveItemPermanent(DLC1Content.Items.CritGlassesVoid, 10);
-                inv.GiveItemPermanent(promise, 1);
-                if (dio) inv.GiveItemPermanent(ItemCatalog.FindItemIndex("ExtraLife"), 1);
+                if (held > 0) inv.GiveItemPermanent(promise, 1);
+                if (held > 1) inv.GiveItemPermanent(dio, 1);
                 ShootUntilReflected(Game.Player(0));
-                Assert.DoesNotContain(World.ChatText(), c => c.Contains("lost to the void"));
-                Assert.Contains(World.ChatText(), c => c == Name(0) + " died." || c == Name(0) + " has fallen.");
+                int deathQuotes = World.ChatText().Count(c => c == Name(0) + " died." || c == Name(0) + " has fallen.");
+                int voidQuotes = World.ChatText().Count(c => c.Contains("lost to the void"));
 
-                Game.Pass(dio ? 1.5f : 11f);
-                Assert.False(Kicking());
-                Game.Pass(dio ? 1.5f : 2f);
-                Assert.True(Kicking());
-                Assert.Equal(dio, (bool)Game.Player(0));
                 Game.Pass(1.5f);
-                Assert.Equal(1, Said(NewtVoice.PromiseKept));
-                Assert.Equal(0, Said(VoidLost) + Said(NewtVoice.Kick));
+                Assert.False((bool)Game.Player(0));
+                Assert.Equal(held == 0, Kicking());
+                Game.Pass(1.5f);
+                Assert.True(Kicking());
+                Assert.Equal(held > 0, (bool)Game.Player(0));
+                // One of the two spent.
+                Assert.Equal(System.Math.Max(0, held - 1), inv.GetItemCountPermanent(promise) + inv.GetItemCountPermanent(dio));
+                Game.Pass(1.5f);
+                Assert.Equal(held > 0 ? 1 : 0, Said(NewtVoice.PromiseKept));
+                Assert.Equal(held > 0 ? 0 : 1, Said(VoidLost));
+                Assert.Equal((held > 0 ? 1 : 0, held > 0 ? 0 : 1), (deathQuotes, voidQuotes));
+                Assert.Equal(0, Said(NewtVoice.Kick));
             }
         }
 

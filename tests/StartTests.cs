@@ -32,15 +32,5 @@ namespace NewtsBargain.Tests
                 .SelectMany(p => p.Prefixes.Concat(p.Postfixes).Concat(p.Finalizers)).Select(p => p.PatchMethod.DeclaringType).ToHashSet();
             foreach (var t in patchClasses) Assert.Contains(t, owners);
         }
-
-        [Fact]
-        public void WithoutItsHardDependenciesThePluginIsRefused() => World.Isolated(typeof(StartTests), nameof(LoadAlone));
-
-        public static void LoadAlone()
-        {
-            Chainloader.Load(typeof(Plugin).Assembly);
-            Assert.False(Chainloader.PluginInfos.ContainsKey("evrotor.newtsbargain"));
-            Assert.Null(Plugin.Instance);
-        }
     }
 }

@@ -17,19 +17,34 @@ namespace RoR2
         internal CharacterBody body;
         public GameObject bodyPrefab;
         bool reviving;
+        ItemIndex givenOnRevival = ItemIndex.None;
         public CharacterBody GetBody() => body ? body : null;
+
+        // After a master's body has died and the game's own extra life has had its turn: a mod's item may bring it back.
+        public static event Action<CharacterMaster> onBodyDeathGlobal;
 
         // Dio's Best Friend: a body that dies holding one is brought back a moment later.
         internal void OnBodyDeath()
         {
             body = null;
-            if (reviving || inventory.GetItemCountPermanent(ItemCatalog.FindItemIndex("ExtraLife")) <= 0) return;
-            inventory.RemoveItemPermanent(ItemCatalog.FindItemIndex("ExtraLife"), 1);
-            reviving = true;
-            StartCoroutine(Revive());
+            if (inventory.GetItemCountPermanent(ItemCatalog.FindItemIndex("ExtraLife")) > 0
+                && Revive(ItemCatalog.FindItemIndex("ExtraLifeConsumed")))
+                inventory.RemoveItemPermanent(ItemCatalog.FindItemIndex("ExtraLife"), 1);
+            onBodyDeathGlobal?.Invoke(this);
         }
 
-        System.Collections.IEnumerator Revive()
+        // Brings the body back a moment later; false when it is already coming back. The item given is handed over
+        // once the new body has started.
+        public bool Revive(ItemIndex given = ItemIndex.None)
+        {
+            if (reviving) return false;
+            reviving = true;
+            givenOnRevival = given;
+            StartCoroutine(Respawn());
+            return true;
+        }
+
+        System.Collections.IEnumerator Respawn()
         {
             yield return new WaitForSeconds(2f);
             SpawnBody(Vector3.zero, Quaternion.identity);
@@ -40,7 +55,7 @@ namespace RoR2
         {
             if (!reviving) return;
             reviving = false;
-            inventory.GiveItemPermanent(ItemCatalog.FindItemIndex("ExtraLifeConsumed"), 1);
+            inventory.GiveItemPermanent(givenOnRevival, 1);
         }
 
         // Spawns this master's body from its prefab at the position.

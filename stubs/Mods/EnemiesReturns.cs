@@ -1,4 +1,4 @@
-// Stand-in for the Enemies Returns mod: its Judgement quest items (a tradable stone, Brother's Promise, a void flower), the pile of dirt on ordinary stages that gives up the stone, and Newt's own stone-for-flower trade.
+// Stand-in for the Enemies Returns mod: its Judgement quest items (a tradable stone, Brother's Promise that brings its holder back once, a void flower), the pile of dirt on ordinary stages that gives up the stone, and Newt's own stone-for-flower trade.
 using System.Runtime.CompilerServices;
 using BepInEx;
 using OtherMods;
@@ -27,6 +27,14 @@ namespace EnemiesReturns
             ContentManager.collectContentPackProviders += add => add(new ItemPackProvider(TradableRock, LunarFlower, VoidFlower));
             RoR2Application.onLoad += OnLoad;
             Stage.onServerStageBegin += OnServerStageBegin;
+            CharacterMaster.onBodyDeathGlobal += OnBodyDeath;
+        }
+
+        // Brother's Promise: a holder whose body dies and isn't already coming back is brought back, one Promise spent.
+        static void OnBodyDeath(CharacterMaster master)
+        {
+            var inv = master.inventory;
+            if (inv && inv.GetItemCountPermanent(LunarFlower) > 0 && master.Revive()) inv.RemoveItemPermanent(LunarFlower, 1);
         }
 
         static void OnLoad()
