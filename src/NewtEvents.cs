@@ -118,8 +118,8 @@ namespace NewtsBargain {
     // The bazaar's own hangup: something annoyed him, so out they go.
     [HarmonyPatch(typeof(EntityStates.NewtMonster.KickFromShop), "OnEnter")]
     internal static class KickPatch {
-        // Set by the Tricorn path before it runs KickFromShop itself: that path already said its own line,
-        // so this occurrence stays quiet and nothing is said twice.
+        // Set by the Tricorn and void reflection paths before they run KickFromShop themselves: they already said
+        // their own line, so this occurrence stays quiet and nothing is said twice.
         internal static bool quietOnce;
         // One kickout a stage: once set, the farewell lines stay quiet until the next stage begins.
         internal static bool kickedThisStage;

@@ -384,7 +384,8 @@ namespace NewtsBargain
         {
             if (!NetworkServer.active || !inv || !newt) return;
 
-            if (!pickerPrefab) { Trade.PearlTrade(newt, inv); return; }
+            // Without the menu, the Pearl deal goes first and the stone barter takes its place when there is none.
+            if (!pickerPrefab) { if (Trade.HasPearl(inv)) Trade.PearlTrade(newt, inv); else Trade.DoRock(trader, inv); return; }
 
             Dictionary<PickupIndex, Choice> choices = new Dictionary<PickupIndex, Choice>();
             List<PickupPickerController.Option> options = new List<PickupPickerController.Option>();

@@ -18,8 +18,8 @@ namespace NewtsBargain
         /// for the achievement to grant Def.
         /// </summary>
         internal const string UnlockName = "Items.Evrotor.ElegyOfExtinction";
-        internal const string NameToken = "ACHIEVEMENT_BINMANEWTSBARGAIN_NAME";
-        internal const string DescToken = "ACHIEVEMENT_BINMANEWTSBARGAIN_DESCRIPTION";
+        internal const string NameToken = "ACHIEVEMENT_EVROTORNEWTSBARGAIN_NAME";
+        internal const string DescToken = "ACHIEVEMENT_EVROTORNEWTSBARGAIN_DESCRIPTION";
 
         internal static UnlockableDef Def;
 

@@ -83,7 +83,6 @@ static class VoidReflectPatch
             }
             var victim = attacker.master;
             attacker.healthComponent.Suicide(newt, newt, new DamageTypeCombo(DamageType.VoidDeath, DamageTypeExtended.Generic, DamageSource.NoneSpecified));
-            KickPatch.quietOnce = true;
             if (saved)
             {
                 KickAfterRevive(newt, victim, 0);
@@ -103,8 +102,9 @@ static class VoidReflectPatch
     {
         if (!newt) return;
         var esm = EntityStateMachine.FindByCustomName(newt, "Body");
-        // Leaves an ongoing kick alone instead of restarting it.
-        if (esm && !(esm.state is KickFromShop)) esm.SetNextState(new KickFromShop());
+        // Leaves an ongoing kick alone instead of restarting it. The line was said already, so the kick stays
+        // quiet; set only when a kick starts, so this one consumes it.
+        if (esm && !(esm.state is KickFromShop)) { KickPatch.quietOnce = true; esm.SetNextState(new KickFromShop()); }
     }
 
     // waits for the victim's revived body before kicking.
@@ -120,7 +120,6 @@ static class VoidReflectPatch
                 // Retries every 0.1 s up to 120 times, about 12 seconds, then kicks even without a
                 // revived body.
                 if (!revived && tries < 120) { KickAfterRevive(newt, victim, tries + 1); return; }
-                KickPatch.quietOnce = true;
                 NewtVoice.Say(NewtVoice.PromiseKept);
                 Kick(newt);
             }

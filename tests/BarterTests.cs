@@ -121,6 +121,13 @@ namespace NewtsBargain.Tests
             Game.Pass(1.5f);
             Assert.Equal((1, 1), (Count(0, "Pearl"), Count(0, "LunarDagger")));
             Assert.Single(Game.Droplets());
+
+            // Picked up, it takes the place of the equipment held, which drops.
+            var fruit = EquipmentCatalog.FindEquipmentIndex("Fruit");
+            Game.players[0].inventory.SetEquipmentIndex(fruit);
+            Game.Droplets().Single().PickUp(Game.Player());
+            Assert.Equal(EquipmentCatalog.FindEquipmentIndex("LunarPortalOnUse"), Game.players[0].inventory.currentEquipmentIndex);
+            Assert.Equal(PickupCatalog.FindPickupIndex(fruit), Game.Droplets().Single().pickup.pickupIndex);
         }
 
         [Fact]

@@ -63,7 +63,7 @@ namespace NewtsBargain.Tests
         [Fact]
         public void LensHolderIsVoidKilledWithNewtsQuoteAndKickedOut()
         {
-            Bazaar("CommandoBody");
+            Bazaar("CommandoBody", "HuntressBody");
             var player = Game.Player(0);
             player.inventory.GiveItemPermanent(DLC1Content.Items.CritGlassesVoid, 10);
             // Seeded so that the game's own lens roll comes up on a hit before the turned one.
@@ -79,6 +79,16 @@ namespace NewtsBargain.Tests
             Game.Pass(1.5f);
             Assert.Equal(1, Said(VoidLost));
             Assert.Equal(0, Said(NewtVoice.Kick));
+
+            // Another lens holder turned back while he kicks: the next Bazaar's kickout still has its line.
+            Game.Player(1).inventory.GiveItemPermanent(DLC1Content.Items.CritGlassesVoid, 10);
+            ShootUntilReflected(Game.Player(1));
+            Game.Pass(6f);
+            Game.EnterStage("bazaar");
+            Game.Pass(3f);
+            EntityStateMachine.FindByCustomName(Game.Newt.gameObject, "Body").SetNextState(new KickFromShop());
+            Game.Pass(1f);
+            Assert.Equal(1, Said(NewtVoice.Kick));
         }
 
         // With Brother's Promise (Enemies Returns): no quote, the player is back a moment later (once, with Dio's Best

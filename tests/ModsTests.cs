@@ -103,6 +103,22 @@ namespace NewtsBargain.Tests
             Assert.Equal(Color.white, icon.color);
         }
 
+        [Fact] public void WithoutACommandCubeTheStoneIsStillBartered() => World.Isolated(typeof(ModsTests), nameof(StoneWithoutCube));
+
+        public static void StoneWithoutCube()
+        {
+            World.Start(withMods: true, withCommandCube: false);
+            Game.StartRun("CommandoBody");
+            Game.EnterStage("golemplains");
+            Dig(pickUp: true);
+            BazaarAt(1);
+            var prompts = Enumerable.Range(0, 4).Select(_ => World.Press()).ToList();
+            Assert.Equal(new[] { "Talk to Newt", "Talk to Newt", "Talk to Newt", "Barter" }, prompts);
+            Assert.Equal(0, Inv().GetItemCountPermanent(EnemiesReturnsPlugin.TradableRock));
+            var flower = PickupCatalog.FindPickupIndex(EnemiesReturnsPlugin.LunarFlower.itemIndex);
+            Assert.Single(Game.Droplets(), d => d.pickup.pickupIndex == flower);
+        }
+
         [Fact] public void StoneChangesTheGreetingAndAHereticHearsTheRockHintOnce() => World.Isolated(typeof(ModsTests), nameof(RockHint));
 
         public static void RockHint()

@@ -167,6 +167,11 @@ namespace NewtsBargain.Tests
                 var dropped = new List<PickupIndex>();
                 for (int i = 0; i < 40; i++) { Game.EnterStage("golemplains"); dropped.AddRange(OpenPods()); }
                 Assert.DoesNotContain(Elegy, dropped);
+                // An opened pod takes no second coin.
+                var user = Game.players[0].playerCharacterMasterController.networkUser;
+                uint coins = user.lunarCoins;
+                OpenPods();
+                Assert.Equal(coins, user.lunarCoins);
 
                 Game.EnterStage("bazaar");
                 Game.Pass(3f);

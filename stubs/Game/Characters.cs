@@ -47,7 +47,8 @@ namespace RoR2
         System.Collections.IEnumerator Respawn()
         {
             yield return new WaitForSeconds(2f);
-            SpawnBody(Vector3.zero, Quaternion.identity);
+            // A stage entered meanwhile has already given the master its body.
+            if (!body) SpawnBody(Vector3.zero, Quaternion.identity);
         }
 
         // The revival finishes once the new body has started.

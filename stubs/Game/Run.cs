@@ -219,9 +219,9 @@ namespace RoR2
 
         void Start()
         {
-            // Buying the pod opens it.
+            // Buying the pod opens it, once.
             var purchase = GetComponent<PurchaseInteraction>();
-            if (purchase) purchase.onPurchase.AddListener(_ => Open());
+            if (purchase) purchase.onPurchase.AddListener(_ => { purchase.available = false; Open(); });
             if (NetworkServer.active) Roll();
         }
 
@@ -322,7 +322,13 @@ namespace RoR2
             var def = PickupCatalog.GetPickupDef(pickup.pickupIndex);
             if (def == null || !body || !body.inventory) return;
             if (def.itemIndex != ItemIndex.None) body.inventory.GiveItemPermanent(def.itemIndex, 1);
-            else body.inventory.SetEquipmentIndex(def.equipmentIndex);
+            else
+            {
+                // The equipment held drops in the new one's place.
+                var held = body.inventory.currentEquipmentIndex;
+                body.inventory.SetEquipmentIndex(def.equipmentIndex);
+                if (held != EquipmentIndex.None) CreatePickupDroplet(new UniquePickup(PickupCatalog.FindPickupIndex(held)), transform.position, Vector3.up * 15f);
+            }
             foreach (var u in LocalUserManager.readOnlyLocalUsersList)
                 if (u.cachedMasterObject == body.master.gameObject) u.userProfile.DiscoverPickup(pickup.pickupIndex);
             NetworkServer.Destroy(gameObject);
