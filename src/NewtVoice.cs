@@ -1974,10 +1974,11 @@ namespace NewtsBargain
                 // A zero or negative delay sends at once, inside this try.
                 if (delay <= 0f) { Send(picked, user, repeat); return; }
                 // The server or stage can change during the wait, so both checks run again before
-                // sending. Translation is worked out in Send, so it reflects the party at send
+                // sending, and a line for one player who has left meanwhile is dropped rather than
+                // broadcast. Translation is worked out in Send, so it reflects the party at send
                 // time, not at pick time.
                 Plugin.Delay(delay, () => {
-                    if (NetworkServer.active && NewtEvents.IsBazaar()) Send(picked, user, repeat);
+                    if (NetworkServer.active && NewtEvents.IsBazaar() && (user is null || user)) Send(picked, user, repeat);
                 });
             } catch (Exception ex) {
                 // Errors are logged and swallowed so they do not escape to the caller. The delayed

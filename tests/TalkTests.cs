@@ -109,6 +109,13 @@ namespace NewtsBargain.Tests
 
             NextVisit();
             Assert.True(Is(Talk(0), Stage("CommandoBody", 2)));
+
+            // The Huntress leaves before her line arrives: it goes to nobody else.
+            int lines = Chat.readOnlyLog.Count;
+            World.Interactor(1).AttemptInteraction(Game.Newt.gameObject);
+            UnityEngine.Object.Destroy(Game.players[1].playerCharacterMasterController.networkUser.gameObject);
+            Game.Pass(1.5f);
+            Assert.Equal(lines, Chat.readOnlyLog.Count);
         }
 
         [Fact]
