@@ -47,6 +47,13 @@ namespace NewtsBargain.Tests
             if (pickUp) Game.Droplets().Single().PickUp(Game.Player());
         }
 
+        // Presses through the intro and the visit's first line; the fourth press is the barter.
+        static void PressToBarter()
+        {
+            var prompts = Enumerable.Range(0, 4).Select(_ => World.Press()).ToList();
+            Assert.Equal(new[] { "Talk to Newt", "Talk to Newt", "Talk to Newt", "Barter" }, prompts);
+        }
+
         // The open barter menu's line that shows the flower: its button, hover tip and icon.
         static (MPButton button, TooltipProvider tip, Image icon) FlowerLine()
         {
@@ -72,8 +79,7 @@ namespace NewtsBargain.Tests
             Assert.NotNull(trader);
             Assert.Null(newt.GetComponent<PearlTrader>());
 
-            var prompts = Enumerable.Range(0, 4).Select(_ => World.Press()).ToList();
-            Assert.Equal(new[] { "Talk to Newt", "Talk to Newt", "Talk to Newt", "Barter" }, prompts);
+            PressToBarter();
             Assert.Equal(1, Said(NewtVoice.TradeIntro));
 
             // Nobody has found Brother's Promise yet: the flower's line is a black ???.
@@ -112,8 +118,7 @@ namespace NewtsBargain.Tests
             Game.EnterStage("golemplains");
             Dig(pickUp: true);
             BazaarAt(1);
-            var prompts = Enumerable.Range(0, 4).Select(_ => World.Press()).ToList();
-            Assert.Equal(new[] { "Talk to Newt", "Talk to Newt", "Talk to Newt", "Barter" }, prompts);
+            PressToBarter();
             Assert.Equal(0, Inv().GetItemCountPermanent(EnemiesReturnsPlugin.TradableRock));
             var flower = PickupCatalog.FindPickupIndex(EnemiesReturnsPlugin.LunarFlower.itemIndex);
             Assert.Single(Game.Droplets(), d => d.pickup.pickupIndex == flower);

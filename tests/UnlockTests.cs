@@ -163,12 +163,12 @@ namespace NewtsBargain.Tests
             {
                 LocalUserManager.ClearUsers();
                 Game.StartRun("CommandoBody");
-                Game.players[0].playerCharacterMasterController.networkUser.AwardLunarCoins(1000);
+                var user = Game.players[0].playerCharacterMasterController.networkUser;
+                user.AwardLunarCoins(1000);
                 var dropped = new List<PickupIndex>();
                 for (int i = 0; i < 40; i++) { Game.EnterStage("golemplains"); dropped.AddRange(OpenPods()); }
                 Assert.DoesNotContain(Elegy, dropped);
                 // An opened pod takes no second coin.
-                var user = Game.players[0].playerCharacterMasterController.networkUser;
                 uint coins = user.lunarCoins;
                 OpenPods();
                 Assert.Equal(coins, user.lunarCoins);
