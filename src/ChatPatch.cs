@@ -34,7 +34,7 @@ namespace NewtsBargain
                     // This is an ordinal prefix match, so every token beginning with
                     // PLAYER_DEATH_QUOTE becomes the one custom quote.
                     if ((current != null) && current.StartsWith("PLAYER_DEATH_QUOTE", System.StringComparison.Ordinal))
-                        token.SetValue("NEWTSBARGAIN_DEATH_QUOTE");
+                        token.SetValue(VoidReflectPatch.DeathToken);
                 }
 
                 // Returning false skips the original send, so a blocked message never goes out.

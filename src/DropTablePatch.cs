@@ -15,7 +15,7 @@ namespace NewtsBargain
             if (!run || !Plugin.OnlyFromNewt.Value)
                 return;
 
-            EquipmentIndex elegy = EquipmentCatalog.FindEquipmentIndex("LunarPortalOnUse");
+            EquipmentIndex elegy = EquipmentCatalog.FindEquipmentIndex(Plugin.ElegyName);
             if (elegy == EquipmentIndex.None)
                 return;
 
@@ -101,7 +101,7 @@ namespace NewtsBargain
                     return;
 
                 Run run = Run.instance;
-                EquipmentIndex elegy = EquipmentCatalog.FindEquipmentIndex("LunarPortalOnUse");
+                EquipmentIndex elegy = EquipmentCatalog.FindEquipmentIndex(Plugin.ElegyName);
                 if (!run || (elegy == EquipmentIndex.None) || !run.IsEquipmentAvailable(elegy))
                     return;
 

@@ -51,7 +51,7 @@ public class NewtFxMessage : INetMessage
                 NewtsBargainAchievement.Traded?.Invoke(owner);
                 return;
             }
-            if (mode == 1) Util.PlaySound(VoiceSound, owner);
+            if (mode == FxKind.Speak) Util.PlaySound(VoiceSound, owner);
             else if (mode == 3) Trade.PlayTalk(owner);
             else if (mode == 4)
             {

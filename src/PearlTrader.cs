@@ -11,8 +11,8 @@ public class PearlTrader : MonoBehaviour, IInteractable
         // The intro and the first talk of each visit come before bartering, so a player holding a
         // pearl still hears Newt before the trade prompt appears.
         return Talk.NeedsIntro(inv) || Talk.FirstOfVisit(inv)
-            ? "Talk to Newt"
-            : Trade.HasPearl(inv) ? "Barter" : "Talk to Newt";
+            ? Talk.Context
+            : Trade.HasPearl(inv) ? TradeMenu.Context : Talk.Context;
     }
 
     public Interactability GetInteractability(Interactor activator)

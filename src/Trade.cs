@@ -397,7 +397,7 @@ namespace NewtsBargain
         // the Elegy of Extinction for the pearl and the lunar item
         internal static void ElegyTrade(GameObject newt, Inventory inv)
         {
-            EquipmentIndex idx = EquipmentCatalog.FindEquipmentIndex("LunarPortalOnUse");
+            EquipmentIndex idx = EquipmentCatalog.FindEquipmentIndex(Plugin.ElegyName);
             if (idx == EquipmentIndex.None)
             {
                 Plugin.Log.LogWarning("Elegy of Extinction not found.");
@@ -535,10 +535,10 @@ namespace NewtsBargain
             try
             {
                 Inventory inv = Inv(__0);
-                if (Talk.NeedsIntro(inv)) { __result = "Talk to Newt"; return false; }
-                if (Talk.FirstOfVisit(inv)) { __result = "Talk to Newt"; return false; }
-                if (ErRock(__instance, inv) || HasPearl(inv)) { __result = "Barter"; return false; }
-                if (Talk.CanChat(inv)) { __result = "Talk to Newt"; return false; }
+                if (Talk.NeedsIntro(inv)) { __result = Talk.Context; return false; }
+                if (Talk.FirstOfVisit(inv)) { __result = Talk.Context; return false; }
+                if (ErRock(__instance, inv) || HasPearl(inv)) { __result = TradeMenu.Context; return false; }
+                if (Talk.CanChat(inv)) { __result = Talk.Context; return false; }
             }
             catch (Exception e) { Plugin.Log.LogError(e); }
             return true;

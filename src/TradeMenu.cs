@@ -39,9 +39,9 @@ namespace NewtsBargain
         static readonly Color Blue = new Color32(175, 200, 255, 255);
         static readonly Color DeepBlue = new Color32(76, 112, 176, 255);
 
-        const string Y = "#FFEB04";
-        const string L = "#C9DAFF";
-        const string P = "#ED7FCD";
+        const string PearlYellow = "#FFEB04";
+        const string PaleBlue = "#C9DAFF";
+        const string VoidPurple = "#ED7FCD";
 
         static GameObject pickerPrefab;
         static readonly HashSet<uint> openedThisVisit = new HashSet<uint>();
@@ -242,12 +242,12 @@ namespace NewtsBargain
 
         static string Pearls(int n)
         {
-            return "<color=#FFEB04>" + n + (n == 1 ? " Pearl" : " Pearls") + "</color>";
+            return "<color=" + PearlYellow + ">" + n + (n == 1 ? " Pearl" : " Pearls") + "</color>";
         }
 
         static string Irradiants(int n)
         {
-            return "<color=#FFEB04>" + n + (n == 1 ? " Irradiant Pearl" : " Irradiant Pearls") + "</color>";
+            return "<color=" + PearlYellow + ">" + n + (n == 1 ? " Irradiant Pearl" : " Irradiant Pearls") + "</color>";
         }
 
         static string Often(int n)
@@ -268,12 +268,12 @@ namespace NewtsBargain
             PickupDef def = PickupCatalog.GetPickupDef(pickup);
             if (def == null) return null;
             const string arrow = " <color=#8FA3C7>→</color> ";
-            EquipmentIndex lunarPortal = EquipmentCatalog.FindEquipmentIndex("LunarPortalOnUse");
+            EquipmentIndex lunarPortal = EquipmentCatalog.FindEquipmentIndex(Plugin.ElegyName);
             // The None check stops an item pickup, whose equipmentIndex is None, from matching
             // when LunarPortalOnUse isn't found and lunarPortal is also None.
             if (def.equipmentIndex != EquipmentIndex.None && def.equipmentIndex == lunarPortal)
             {
-                string sold = "<color=#C9DAFF>" + Language.GetString(def.nameToken) + "</color>";
+                string sold = "<color=" + PaleBlue + ">" + Language.GetString(def.nameToken) + "</color>";
                 string portal = Plugin.ElegyNeedsLunar.Value ? " + <color=#5CA7FF>a random lunar item</color>" : string.Empty;
                 // Math.Max makes a zero or negative setting read as "once".
                 return Pearls(Plugin.Cost) + portal + arrow + sold + "\n<size=85%>or</size> " + Irradiants(Plugin.IrradiantCostValue) + portal + arrow + sold + Often(Math.Max(1, Plugin.TradesPerVisit.Value));
@@ -285,14 +285,14 @@ namespace NewtsBargain
             {
                 ItemIndex stoneItem = ItemCatalog.FindItemIndex("TradableRock");
                 string stone = stoneItem != ItemIndex.None ? ItemName(stoneItem) : "the stone";
-                return "<color=#C9DAFF>" + stone + "</color>" + arrow + "<color=#C9DAFF>" + (IsSecret(pickup) ? "???" : Language.GetString(def.nameToken)) + "</color>" + Often(1);
+                return "<color=" + PaleBlue + ">" + stone + "</color>" + arrow + "<color=" + PaleBlue + ">" + (IsSecret(pickup) ? "???" : Language.GetString(def.nameToken)) + "</color>" + Often(1);
             }
             if (Trade.IsVoid(def.itemIndex))
             {
                 List<ItemIndex> outs = Trade.Counterparts(def.itemIndex);
                 string ins = string.Join(" or ", outs.ConvertAll(ItemName).ToArray());
-                return "<color=#ED7FCD>" + ItemName(def.itemIndex) + "</color> + " + (Trade.CostsIrradiant(def.itemIndex) ? Irradiants(1) : Pearls(1))
-                       + arrow + "<color=#C9DAFF>" + ins + "</color>" + "\n<size=85%>The whole stack turns back.</size>" + Often(1);
+                return "<color=" + VoidPurple + ">" + ItemName(def.itemIndex) + "</color> + " + (Trade.CostsIrradiant(def.itemIndex) ? Irradiants(1) : Pearls(1))
+                       + arrow + "<color=" + PaleBlue + ">" + ins + "</color>" + "\n<size=85%>The whole stack turns back.</size>" + Often(1);
             }
             return null;
         }
@@ -400,7 +400,7 @@ namespace NewtsBargain
 
             if (Trade.ElegyOffered())
             {
-                EquipmentIndex portal = EquipmentCatalog.FindEquipmentIndex("LunarPortalOnUse");
+                EquipmentIndex portal = EquipmentCatalog.FindEquipmentIndex(Plugin.ElegyName);
                 if (portal != EquipmentIndex.None)
                     add(PickupCatalog.FindPickupIndex(portal), Trade.ElegyAvailable(inv), new Choice { kind = Kind.Elegy });
             }

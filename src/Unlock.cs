@@ -30,7 +30,7 @@ namespace NewtsBargain
         {
             { NameToken, "Newt's Bargain" },
             { DescToken, "Trade a lunar item and a Pearl to the Keeper of the Bazaar." },
-            { "NEWTSBARGAIN_DEATH_QUOTE", "{0} was lost to the void at the hands of the Shopkeeper." },
+            { VoidReflectPatch.DeathToken, "{0} was lost to the void at the hands of the Shopkeeper." },
         };
 
         internal static void Init()
@@ -62,7 +62,7 @@ namespace NewtsBargain
                     Language.GetString(NameToken),
                     Language.GetString(DescToken));
 
-                EquipmentIndex elegy = EquipmentCatalog.FindEquipmentIndex("LunarPortalOnUse");
+                EquipmentIndex elegy = EquipmentCatalog.FindEquipmentIndex(Plugin.ElegyName);
                 // The unlock text is set before this check, so it exists even when the equipment
                 // is absent and nothing is gated.
                 if (elegy == EquipmentIndex.None)
