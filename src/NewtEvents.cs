@@ -218,31 +218,31 @@ namespace NewtsBargain {
                 if (ConstructorCompat.manager != null && __instance.GetComponent(ConstructorCompat.manager) && __instance.CanBeAffordedByInteractor(__0)) {
                     // Counted every 2: the 1st, 3rd, 5th use speak. OnUse is called on every use
                     // so the grant lines know whether this one speaks.
-                    ConstructorCompat.OnUse(EveryOther.Speaks(__instance.gameObject, 2));
+                    ConstructorCompat.OnUse(EveryFew.Speaks(__instance.gameObject, 2));
                     return;
                 }
                 if (n.IndexOf("LunarShopTerminal", StringComparison.OrdinalIgnoreCase) >= 0) {
                     // Unavailable or unaffordable terminals stay silent and are not counted.
                     if (!__instance.available || !__instance.CanBeAffordedByInteractor(__0)) return;
-                    if (EveryOther.Speaks(__instance.gameObject)) NewtVoice.Say(NewtVoice.Bud, 0.8f);
+                    if (EveryFew.Speaks(__instance.gameObject)) NewtVoice.Say(NewtVoice.Bud, 0.8f);
                     return;
                 }
                 if (n.IndexOf("LunarCauldron", StringComparison.OrdinalIgnoreCase) < 0) return;
                 if (!__instance.CanBeAffordedByInteractor(__0)) return;
 
-                Line[] farewell = null;
-                if (n.IndexOf("WhiteToGreen", StringComparison.OrdinalIgnoreCase) >= 0) farewell = NewtVoice.CauldronWhite;
-                else if (n.IndexOf("GreenToRed", StringComparison.OrdinalIgnoreCase) >= 0) farewell = NewtVoice.CauldronGreen;
+                Line[] lines = null;
+                if (n.IndexOf("WhiteToGreen", StringComparison.OrdinalIgnoreCase) >= 0) lines = NewtVoice.CauldronWhite;
+                else if (n.IndexOf("GreenToRed", StringComparison.OrdinalIgnoreCase) >= 0) lines = NewtVoice.CauldronGreen;
                 // A cauldron matching neither name says nothing and is not counted.
-                if (farewell == null) return;
+                if (lines == null) return;
 
-                if (EveryOther.Speaks(__instance.gameObject)) NewtVoice.Say(farewell, 0.8f);
+                if (EveryFew.Speaks(__instance.gameObject)) NewtVoice.Say(lines, 0.8f);
             } catch (Exception e) { Plugin.Log.LogError(e); }
         }
     }
 
     // A line speaks on the first of every few uses, counted per object and reset each stage.
-    internal static class EveryOther {
+    internal static class EveryFew {
         private static readonly Dictionary<int, int> uses = new Dictionary<int, int>();
 
         internal static bool Speaks(UnityEngine.Object thing, int every = 3) {

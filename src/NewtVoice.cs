@@ -1954,10 +1954,10 @@ namespace NewtsBargain
 
         /// <summary>
         /// Picks a line now and sends it after the delay. It goes to one player when user is set,
-        /// or to everyone otherwise. repeat is used only on the targeted path. A null or empty array
+        /// or to everyone otherwise. keep is used only on the targeted path. A null or empty array
         /// is ignored.
         /// </summary>
-        internal static void Say(Line[] lines, float delay = 1.2f, NetworkUser user = null, bool repeat = false) {
+        internal static void Say(Line[] lines, float delay = 1.2f, NetworkUser user = null, bool keep = false) {
             try {
                 // With NewtSpeaks off, everything is silenced, essential or not. The Length check
                 // also guards Pick, which cannot index an empty array.
@@ -1972,13 +1972,13 @@ namespace NewtsBargain
                 // delayed send is later dropped.
                 Line picked = lines[Pick(lines)];
                 // A zero or negative delay sends at once, inside this try.
-                if (delay <= 0f) { Send(picked, user, repeat); return; }
+                if (delay <= 0f) { Send(picked, user, keep); return; }
                 // The server or stage can change during the wait, so both checks run again before
                 // sending, and a line for one player who has left meanwhile is dropped rather than
                 // broadcast. Translation is worked out in Send, so it reflects the party at send
                 // time, not at pick time.
                 Plugin.Delay(delay, () => {
-                    if (NetworkServer.active && NewtEvents.IsBazaar() && (user is null || user)) Send(picked, user, repeat);
+                    if (NetworkServer.active && NewtEvents.IsBazaar() && (user is null || user)) Send(picked, user, keep);
                 });
             } catch (Exception ex) {
                 // Errors are logged and swallowed so they do not escape to the caller. The delayed
@@ -1996,17 +1996,17 @@ namespace NewtsBargain
             string source;
             // Whether English is shown depends on the whole party, even for a message sent to one
             // player.
-            bool you = AnyoneCanTranslate(out color, out source);
+            bool translated = AnyoneCanTranslate(out color, out source);
             // English is wrapped in «» and coloured by translator, with no wavering. The spoken
             // form is always periwinkle, wavered and spaced by 0.08em. For the pair "Sëiä." / "So
             // it is.", a translator sees «So it is.» in italics. Without one, the letters of Sëiä
             // step +0.06em, -0.04em, 0, +0.06em.
-            string heard = you
+            string heard = translated
                 ? "<color=" + color + "><i>«" + VoidColor(line.English, false) + "»</i></color>"
                 : "<color=#AFC8FF><i><cspace=0.08em>" + VoidColor(line.Tongue, true) + "</cspace></i></color>";
             // The credit shows only on broadcasts with a named source. AlwaysTranslate clears
             // source, so it hides the credit too.
-            if (you && target == null && !string.IsNullOrEmpty(source)) {
+            if (translated && target == null && !string.IsNullOrEmpty(source)) {
                 heard += " <size=80%><color=#9A9AA3>[" + source + "]</color></size>";
             }
             // Either form ends up inside one 120% size block after the "Newt:" label.

@@ -73,7 +73,7 @@ namespace NewtsBargain
             Unlock.Init();
             PurifyHint.Init();
             RockHint.Init();
-            EveryOther.Init();
+            EveryFew.Init();
             Talk.Init();
 
             var harmony = new Harmony("evrotor.newtsbargain");

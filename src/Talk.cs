@@ -181,7 +181,7 @@ internal static class Talk
         }
         else
         {
-            NewtVoice.Say(NewtVoice.TradeIntro, user: user, repeat: true);
+            NewtVoice.Say(NewtVoice.TradeIntro, user: user, keep: true);
             // Starts the reminder countdown.
             toldAtStage[key] = Run.instance ? Run.instance.stageClearCount : 0;
         }
@@ -197,7 +197,7 @@ internal static class Talk
         {
             reminded.Add(key);
             Animate();
-            NewtVoice.Say(NewtVoice.TradeIntro, user: UserOf(inv), repeat: true);
+            NewtVoice.Say(NewtVoice.TradeIntro, user: UserOf(inv), keep: true);
             Sync(inv);
             return;
         }
@@ -341,14 +341,14 @@ internal static class Talk
     {
         try
         {
-            var magic = UnlockableCatalog.GetUnlockableDef("Characters.Mage");
+            var artificer = UnlockableCatalog.GetUnlockableDef("Characters.Mage");
             // A missing def or field counts as everyone owning it. Users whose list can't be read
             // are skipped.
-            if (!magic || unlockablesField == null) return true;
+            if (!artificer || unlockablesField == null) return true;
             foreach (var user in NetworkUser.readOnlyInstancesList)
             {
                 var owned = unlockablesField.GetValue(user) as System.Collections.Generic.List<UnlockableDef>;
-                if (owned != null && !owned.Contains(magic)) return false;
+                if (owned != null && !owned.Contains(artificer)) return false;
             }
         }
         catch (System.Exception e)

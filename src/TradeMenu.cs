@@ -274,9 +274,9 @@ namespace NewtsBargain
             if (def.equipmentIndex != EquipmentIndex.None && def.equipmentIndex == lunarPortal)
             {
                 string sold = "<color=" + PaleBlue + ">" + Language.GetString(def.nameToken) + "</color>";
-                string portal = Plugin.ElegyNeedsLunar.Value ? " + <color=#5CA7FF>a random lunar item</color>" : string.Empty;
+                string lunarItem = Plugin.ElegyNeedsLunar.Value ? " + <color=#5CA7FF>a random lunar item</color>" : string.Empty;
                 // Math.Max makes a zero or negative setting read as "once".
-                return Pearls(Plugin.Cost) + portal + arrow + sold + "\n<size=85%>or</size> " + Irradiants(Plugin.IrradiantCostValue) + portal + arrow + sold + Often(Math.Max(1, Plugin.TradesPerVisit.Value));
+                return Pearls(Plugin.Cost) + lunarItem + arrow + sold + "\n<size=85%>or</size> " + Irradiants(Plugin.IrradiantCostValue) + lunarItem + arrow + sold + Often(Math.Max(1, Plugin.TradesPerVisit.Value));
             }
             if (def.itemIndex == ItemIndex.None) return null;
             if (def.itemIndex == RoR2Content.Items.ShinyPearl.itemIndex)
@@ -290,9 +290,9 @@ namespace NewtsBargain
             if (Trade.IsVoid(def.itemIndex))
             {
                 List<ItemIndex> outs = Trade.Counterparts(def.itemIndex);
-                string ins = string.Join(" or ", outs.ConvertAll(ItemName).ToArray());
+                string results = string.Join(" or ", outs.ConvertAll(ItemName).ToArray());
                 return "<color=" + VoidPurple + ">" + ItemName(def.itemIndex) + "</color> + " + (Trade.CostsIrradiant(def.itemIndex) ? Irradiants(1) : Pearls(1))
-                       + arrow + "<color=" + PaleBlue + ">" + ins + "</color>" + "\n<size=85%>The whole stack turns back.</size>" + Often(1);
+                       + arrow + "<color=" + PaleBlue + ">" + results + "</color>" + "\n<size=85%>The whole stack turns back.</size>" + Often(1);
             }
             return null;
         }
@@ -320,8 +320,8 @@ namespace NewtsBargain
 
             PickupIndex pickup = options[index].pickup.pickupIndex;
             PickupDef def = PickupCatalog.GetPickupDef(pickup);
-            string titleText = Recipe(pickup);
-            if (def == null || titleText == null) return;
+            string recipe = Recipe(pickup);
+            if (def == null || recipe == null) return;
 
             // An undiscovered promise is shown as a black silhouette, the way the game shows unknown pickups.
             bool secret = IsSecret(pickup);
@@ -342,7 +342,7 @@ namespace NewtsBargain
             TooltipContent tc = new TooltipContent
             {
                 titleToken = string.Empty, overrideTitleText = secret ? "???" : Language.GetString(def.nameToken), titleColor = def.darkColor,
-                overrideBodyText = secret ? "An unfulfilled promise laying dormant.\n\n" + titleText : titleText,
+                overrideBodyText = secret ? "An unfulfilled promise laying dormant.\n\n" + recipe : recipe,
                 bodyColor = Color.white,
             };
             tip.enabled = true;

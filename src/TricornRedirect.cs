@@ -103,10 +103,10 @@ namespace NewtsBargain {
             // The slot's own result path is preferred. If either reflected member is missing, the
             // inventory is set directly.
             if (res != null && setRes != null) {
-                object estimated = Activator.CreateInstance(res);
+                object result = Activator.CreateInstance(res);
                 FieldInfo f = AccessTools.Field(res, "equipmentIndexToTransformInto");
-                if (f != null) f.SetValue(estimated, (EquipmentIndex?)consumed);
-                setRes.Invoke(slot, new[] { estimated });
+                if (f != null) f.SetValue(result, (EquipmentIndex?)consumed);
+                setRes.Invoke(slot, new[] { result });
             } else body.inventory.SetEquipmentIndex(consumed);
             MethodInfo inval = AccessTools.Method(typeof(EquipmentSlot), "InvalidateCurrentTarget");
             // Clears the slot's target.
