@@ -1895,7 +1895,7 @@ namespace NewtsBargain
                 if (transmitterCarried) names.Add(Language.GetString(transmitter.nameToken));
             }
             // Empty when nobody translates, and Send then adds no credit.
-            source = string.Join(", ", names.ToArray());
+            source = string.Join(", ", names);
 
             // Applied after the scan, so the override wins whatever was found. The result is
             // always periwinkle with no credit, and English is shown even with no translator

@@ -66,7 +66,7 @@ namespace NewtsBargain
             Stage.onServerStageBegin += stage => openedThisVisit.Clear();
             Run.onRunStartGlobal += run => openedThisVisit.Clear();
 
-            RoR2Application.onLoad += new System.Action(() =>
+            RoR2Application.onLoad += () =>
             {
                 try
                 {
@@ -105,7 +105,7 @@ namespace NewtsBargain
                     Plugin.Log.LogError("Newt's trade menu failed to set up: " + ex);
                     pickerPrefab = null;
                 }
-            });
+            };
         }
 
         /// <summary>
@@ -156,7 +156,7 @@ namespace NewtsBargain
         internal static bool IsOurPanel(PickupPickerPanel p)
         {
             // Matched by prefix because Unity names instantiated copies with a "(Clone)" suffix.
-            return (bool)p && p.gameObject.name.StartsWith("NewtTradePickerPanel", StringComparison.Ordinal);
+            return p && p.gameObject.name.StartsWith("NewtTradePickerPanel", StringComparison.Ordinal);
         }
 
         // Rendering the slate after its own paint has run.
@@ -290,7 +290,7 @@ namespace NewtsBargain
             if (Trade.IsVoid(def.itemIndex))
             {
                 List<ItemIndex> outs = Trade.Counterparts(def.itemIndex);
-                string results = string.Join(" or ", outs.ConvertAll(ItemName).ToArray());
+                string results = string.Join(" or ", outs.ConvertAll(ItemName));
                 return "<color=" + VoidPurple + ">" + ItemName(def.itemIndex) + "</color> + " + (Trade.CostsIrradiant(def.itemIndex) ? Irradiants(1) : Pearls(1))
                        + arrow + "<color=" + PaleBlue + ">" + results + "</color>" + "\n<size=85%>The whole stack turns back.</size>" + Often(1);
             }
@@ -451,12 +451,12 @@ namespace NewtsBargain
             // The menu opens for the interactor after a short delay, and not at all if the picker
             // or interactor is gone by then. opened is set only here, so the janitor's idle check
             // can't fire before the menu was ever open.
-            Plugin.Delay(0.15f, new Action(() =>
+            Plugin.Delay(0.15f, () =>
             {
                 if (!go || !who) return;
                 picker.OnInteractionBegin(who);
                 janitor.opened = true;
-            }));
+            });
         }
 
         /// <summary>
@@ -559,20 +559,18 @@ namespace NewtsBargain
                     right.anchoredPosition = home + new Vector2(gap, 0f) + new Vector2(Mathf.Sin(t * 41f + 1f), Mathf.Cos(t * 37f + 2f)) * (baseCap * 0.03f);
                 }
 
-                TMP_TextInfo mesh = text.textInfo;
-                float now = Time.unscaledTime;
                 bool any = false;
-                for (int i = 0; i < mesh.characterCount; i++)
+                for (int i = 0; i < info.characterCount; i++)
                 {
-                    TMP_CharacterInfo c = mesh.characterInfo[i];
+                    TMP_CharacterInfo c = info.characterInfo[i];
                     if (!c.isVisible) continue;
                     // Vertices come from the mesh of the letter's own material, since letters can
                     // sit on different materials.
-                    Vector3[] verts = mesh.meshInfo[c.materialReferenceIndex].vertices;
+                    Vector3[] verts = info.meshInfo[c.materialReferenceIndex].vertices;
                     // Each letter gets its own phase from its index, with a jitter up to 3.5% of
                     // its point size. All four corners move together, so the glyph shifts without
                     // warping.
-                    Vector3 off = new Vector3(Mathf.Sin(now * 37f + i * 1.7f), Mathf.Cos(now * 41f + i * 2.3f), 0f) * (c.pointSize * 0.035f);
+                    Vector3 off = new Vector3(Mathf.Sin(t * 37f + i * 1.7f), Mathf.Cos(t * 41f + i * 2.3f), 0f) * (c.pointSize * 0.035f);
                     for (int v = 0; v < 4; v++) verts[c.vertexIndex + v] += off;
                     any = true;
                 }

@@ -105,7 +105,7 @@ namespace NewtsBargain {
             if (res != null && setRes != null) {
                 object result = Activator.CreateInstance(res);
                 FieldInfo f = AccessTools.Field(res, "equipmentIndexToTransformInto");
-                if (f != null) f.SetValue(result, (EquipmentIndex?)consumed);
+                if (f != null) f.SetValue(result, consumed);
                 setRes.Invoke(slot, new[] { result });
             } else body.inventory.SetEquipmentIndex(consumed);
             MethodInfo inval = AccessTools.Method(typeof(EquipmentSlot), "InvalidateCurrentTarget");
