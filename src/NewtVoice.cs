@@ -1790,7 +1790,7 @@ namespace NewtsBargain
         /// for each call would add an entry every time.
         /// </summary>
         private static readonly Dictionary<Line[], int> lastPicked = new Dictionary<Line[], int>();
-        private const string VoidPurple = "#ED7FCD";
+        internal const string VoidPurple = "#ED7FCD";
         /// <summary>
         /// Matches "Nūllaveth"; "void" or "the void" with either case on the first letter; and
         /// "pearl" or "pearls" with an optional "Irradiant ". The \b edges keep it out of longer
@@ -1799,7 +1799,7 @@ namespace NewtsBargain
         /// decides what turns purple or yellow.
         /// </summary>
         private static readonly Regex voidWord = new Regex(@"\b(Nūllaveth|(?:[Tt]he )?[Vv]oid|(?:Irradiant )?[Pp]earls?)\b");
-        private const string PearlYellow = "#FFEB04";
+        internal const string PearlYellow = "#FFEB04";
 
         /// <summary>
         /// True with one player controller or none. It counts controllers, not living players.

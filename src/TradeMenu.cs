@@ -39,9 +39,7 @@ namespace NewtsBargain
         static readonly Color Blue = new Color32(175, 200, 255, 255);
         static readonly Color DeepBlue = new Color32(76, 112, 176, 255);
 
-        const string PearlYellow = "#FFEB04";
         const string PaleBlue = "#C9DAFF";
-        const string VoidPurple = "#ED7FCD";
 
         static GameObject pickerPrefab;
         static readonly HashSet<uint> openedThisVisit = new HashSet<uint>();
@@ -242,12 +240,12 @@ namespace NewtsBargain
 
         static string Pearls(int n)
         {
-            return "<color=" + PearlYellow + ">" + n + (n == 1 ? " Pearl" : " Pearls") + "</color>";
+            return "<color=" + NewtVoice.PearlYellow + ">" + n + (n == 1 ? " Pearl" : " Pearls") + "</color>";
         }
 
         static string Irradiants(int n)
         {
-            return "<color=" + PearlYellow + ">" + n + (n == 1 ? " Irradiant Pearl" : " Irradiant Pearls") + "</color>";
+            return "<color=" + NewtVoice.PearlYellow + ">" + n + (n == 1 ? " Irradiant Pearl" : " Irradiant Pearls") + "</color>";
         }
 
         static string Often(int n)
@@ -291,7 +289,7 @@ namespace NewtsBargain
             {
                 List<ItemIndex> outs = Trade.Counterparts(def.itemIndex);
                 string results = string.Join(" or ", outs.ConvertAll(ItemName));
-                return "<color=" + VoidPurple + ">" + ItemName(def.itemIndex) + "</color> + " + (Trade.CostsIrradiant(def.itemIndex) ? Irradiants(1) : Pearls(1))
+                return "<color=" + NewtVoice.VoidPurple + ">" + ItemName(def.itemIndex) + "</color> + " + (Trade.CostsIrradiant(def.itemIndex) ? Irradiants(1) : Pearls(1))
                        + arrow + "<color=" + PaleBlue + ">" + results + "</color>" + "\n<size=85%>The whole stack turns back.</size>" + Often(1);
             }
             return null;
